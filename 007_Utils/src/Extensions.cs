@@ -1,0 +1,454 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace Utils
+{
+	public static class Extensions
+	{
+		public static TValue GetValueOrDefault<TKey, TValue>(this IReadOnlyDictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue)
+		{
+			TValue value;
+			if (dictionary.TryGetValue(key, out value))
+			{
+				return value;
+			}
+			return defaultValue;
+		}
+
+		public static bool In<T>(this T o, params T[] s)
+		{
+			if (s == null || s.Length == 0)
+			{
+				return false;
+			}
+			if ((object)o == null)
+			{
+				T[] array = s;
+				foreach (T val in array)
+				{
+					if ((object)val == null)
+					{
+						return true;
+					}
+				}
+			}
+			else
+			{
+				T[] array = s;
+				foreach (T val2 in array)
+				{
+					if (Tools.Gleich(o, val2))
+					{
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
+		public static bool In<T>(this T o, IEnumerable<T> en)
+		{
+			if ((object)o == null)
+			{
+				foreach (T item in en)
+				{
+					if ((object)item == null)
+					{
+						return true;
+					}
+				}
+			}
+			else
+			{
+				foreach (T item2 in en)
+				{
+					if (Tools.Gleich(o, item2))
+					{
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
+		public static bool Gleich<T>(this T o1, T o2)
+		{
+			return Tools.Gleich(o1, o2);
+		}
+
+		public static bool ContainsAll<T>(this T[] o, T[] sWorte)
+		{
+			if (sWorte == null || sWorte.Length == 0)
+			{
+				return true;
+			}
+			foreach (T value in sWorte)
+			{
+				if (Array.IndexOf(o, value) < 0)
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		public static string Wipe(this object o, params string[] wl)
+		{
+			string text = Tools.o2s(o);
+			foreach (string text2 in wl)
+			{
+				if (text == text2)
+				{
+					return "";
+				}
+			}
+			return text;
+		}
+
+		public static T Limit<T>(this T aThis, T aUntergrenze, T aObergrenze) where T : IComparable
+		{
+			if (aThis.Equals(default(T)))
+			{
+				return default(T);
+			}
+			if (aThis.CompareTo(aUntergrenze) < 0)
+			{
+				return aUntergrenze;
+			}
+			if (aThis.CompareTo(aObergrenze) > 0)
+			{
+				return aObergrenze;
+			}
+			return aThis;
+		}
+
+		public static bool VonBis(this int? aThis, int aUntergrenze, int aObergrenze)
+		{
+			if (aThis >= aUntergrenze)
+			{
+				return aThis <= aObergrenze;
+			}
+			return false;
+		}
+
+		public static bool VonBis(this int aThis, int aUntergrenze, int aObergrenze)
+		{
+			if (aThis >= aUntergrenze)
+			{
+				return aThis <= aObergrenze;
+			}
+			return false;
+		}
+
+		public static bool VonBis(this double? aThis, double aUntergrenze, double aObergrenze)
+		{
+			if (aThis >= aUntergrenze)
+			{
+				return aThis <= aObergrenze;
+			}
+			return false;
+		}
+
+		public static bool VonBis(this double aThis, double aUntergrenze, double aObergrenze)
+		{
+			if (aThis >= aUntergrenze)
+			{
+				return aThis <= aObergrenze;
+			}
+			return false;
+		}
+
+		public static bool VonBis(this string aThis, string aUntergrenze, string aObergrenze)
+		{
+			if (string.Compare(aThis, aUntergrenze, StringComparison.Ordinal) >= 0)
+			{
+				return string.Compare(aThis, aObergrenze, StringComparison.Ordinal) <= 0;
+			}
+			return false;
+		}
+
+		public static bool VonBis(this DateTime? aThis, DateTime? aUntergrenze, DateTime? aObergrenze)
+		{
+			if (!aThis.HasValue)
+			{
+				return false;
+			}
+			if (!aUntergrenze.HasValue && !aObergrenze.HasValue)
+			{
+				return true;
+			}
+			if (!aUntergrenze.HasValue)
+			{
+				DateTime value = aThis.Value;
+				DateTime? dateTime = aObergrenze;
+				return (value <= dateTime) ? true : false;
+			}
+			if (!aObergrenze.HasValue)
+			{
+				DateTime value = aThis.Value;
+				DateTime? dateTime = aUntergrenze;
+				return (value >= dateTime) ? true : false;
+			}
+			DateTime value2 = aThis.Value;
+			DateTime? dateTime2 = aUntergrenze;
+			if (value2 >= dateTime2)
+			{
+				value2 = aThis.Value;
+				dateTime2 = aObergrenze;
+				if (!(value2 <= dateTime2))
+				{
+					return false;
+				}
+				return true;
+			}
+			return false;
+		}
+
+		public static bool VonBis(this DateTime aThis, DateTime? aUntergrenze, DateTime? aObergrenze)
+		{
+			if (!aUntergrenze.HasValue && !aObergrenze.HasValue)
+			{
+				return true;
+			}
+			if (!aUntergrenze.HasValue)
+			{
+				DateTime dateTime = aThis;
+				DateTime? dateTime2 = aObergrenze;
+				if (!(dateTime <= dateTime2))
+				{
+					return false;
+				}
+				return true;
+			}
+			if (!aObergrenze.HasValue)
+			{
+				DateTime dateTime = aThis;
+				DateTime? dateTime2 = aUntergrenze;
+				if (!(dateTime >= dateTime2))
+				{
+					return false;
+				}
+				return true;
+			}
+			DateTime dateTime3 = aThis;
+			DateTime? dateTime4 = aUntergrenze;
+			if (dateTime3 >= dateTime4)
+			{
+				dateTime3 = aThis;
+				dateTime4 = aObergrenze;
+				if (!(dateTime3 <= dateTime4))
+				{
+					return false;
+				}
+				return true;
+			}
+			return false;
+		}
+
+		public static string Nach(this string aThis, string anfang, bool CaseSensitive = true)
+		{
+			int num;
+			if (CaseSensitive)
+			{
+				num = aThis.IndexOf(anfang);
+			}
+			else
+			{
+				num = aThis.ToLower().IndexOf(anfang.ToLower());
+			}
+			if (num < 0)
+			{
+				return "";
+			}
+			return aThis.Substring(num + anfang.Length);
+		}
+
+		public static string Vor(this string aThis, string ende, bool CaseSensitive = true)
+		{
+			int num;
+			if (CaseSensitive)
+			{
+				num = aThis.IndexOf(ende);
+			}
+			else
+			{
+				num = aThis.ToLower().IndexOf(ende.ToLower());
+			}
+			if (num < 0)
+			{
+				return aThis;
+			}
+			return aThis.Substring(0, num);
+		}
+
+		public static string Vor(this string aThis, params string[] aStrings)
+		{
+			int num = int.MaxValue;
+			foreach (string str in aStrings)
+			{
+				int num2 = aThis.IndexOf(str);
+				if (num2 >= 0)
+				{
+					num = Math.Min(num, num2);
+				}
+			}
+			if (num >= aThis.Length)
+			{
+				return aThis;
+			}
+			return aThis.Substring(0, num);
+		}
+
+		public static string Normalform(this string s)
+		{
+			return s.Normalize().ToLower().Replace("ß", "ss")
+				.Trim();
+		}
+
+		public static string First(this string s, int zeichenAnzahl)
+		{
+			return s.Substring(0, Math.Min(s.Length, zeichenAnzahl));
+		}
+
+		public static string Suffix(this string s, int len)
+		{
+			len = Math.Min(len, s.Length);
+			return s.Substring(s.Length - len, len);
+		}
+
+		public static string Rest(this string s, int VonPos)
+		{
+			if (string.IsNullOrEmpty(s) || VonPos >= s.Length)
+			{
+				return "";
+			}
+			return s.Substring(VonPos);
+		}
+
+		public static string Prefix(this string s, int len)
+		{
+			if (s == null)
+			{
+				return null;
+			}
+			len = Math.Min(len, s.Length);
+			return s.Substring(0, len);
+		}
+
+		public static string ToDateiname(this string s, bool dateipfad = false)
+		{
+			return s.Remove(dateipfad ? Path.GetInvalidPathChars() : Path.GetInvalidFileNameChars());
+		}
+
+		public static string Remove(this string s, params char[] arr)
+		{
+			char[] array = arr;
+			foreach (char value in array)
+			{
+				int num;
+				do
+				{
+					num = s.IndexOf(value);
+					if (num >= 0)
+					{
+						s = s.Remove(num, 1);
+					}
+				}
+				while (num >= 0);
+			}
+			return s;
+		}
+
+		public static int[] AllPos(this string s, char ch)
+		{
+			List<int> list = new List<int>();
+			char[] array = s.ToCharArray();
+			for (int i = 0; i < array.Length; i++)
+			{
+				if (array[i] == ch)
+				{
+					list.Add(i);
+				}
+			}
+			return list.ToArray();
+		}
+
+		public static int ForceRange(this int s, int min, int max)
+		{
+			if (s < min)
+			{
+				s = min;
+			}
+			if (s > max)
+			{
+				s = max;
+			}
+			return s;
+		}
+
+		public static double ForceRange(this double s, double min, double max)
+		{
+			if (s < min)
+			{
+				s = min;
+			}
+			if (s > max)
+			{
+				s = max;
+			}
+			return s;
+		}
+
+		public static bool Contains<T>(this T[] ar, T el)
+		{
+			return Array.IndexOf(ar, el) >= 0;
+		}
+
+		public static bool ContainsOne(this string s, params string[] ar)
+		{
+			string[] array = ar;
+			foreach (string value in array)
+			{
+				if (s.Contains(value))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		public static bool ContainsOne<T>(this T[] ar, params T[] ar2)
+		{
+			foreach (T el in ar2)
+			{
+				if (ar.Contains(el))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		public static T[] SubArray<T>(this T[] ar, int i, int len)
+		{
+			len = Math.Min(len, ar.Length - i);
+			T[] array = new T[len];
+			Array.Copy(ar, i, array, 0, len);
+			return array;
+		}
+
+		public static void AddSorted(this List<string> list, string item)
+		{
+			for (int i = 0; i < list.Count; i++)
+			{
+				if (list[i].CompareTo(item) > 0)
+				{
+					list.Insert(i, item);
+					return;
+				}
+			}
+			list.Add(item);
+		}
+	}
+}

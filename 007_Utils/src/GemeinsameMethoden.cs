@@ -1,0 +1,6 @@
+namespace Utils
+{
+    public static partial class GemeinsameMethoden
+    {
+    }
+}
