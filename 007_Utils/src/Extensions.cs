@@ -6,6 +6,30 @@ namespace Utils
 {
 	public static class Extensions
 	{
+		public static string o2s(this object o) => Tools.o2s(o);
+		public static string NoNull(this object o) => Tools.NoNull(o);
+		public static string GetString(this object o) => Tools.GetString(o);
+		public static bool Leer(this object o) => Tools.Leer(o);
+		public static int GetInt(this object o) => Tools.GetInt(o);
+		public static int? GetIntNull(this object o) => Tools.GetIntNull(o);
+		public static double GetDouble(this object o) => Tools.GetDouble(o);
+		public static double? GetDoubleNull(this object o) => Tools.GetDoubleNull(o);
+		public static bool GetBool(this object o) => Tools.GetBool(o);
+		public static DateTime GetDate(this object o) => Tools.GetDate(o);
+		public static DateTime? GetDateNull(this object o) => Tools.GetDateNull(o);
+		public static bool DatumParsen(this string s, out DateTime dt) => Tools.DatumParsen(s, out dt);
+		public static bool IsNumeric(this string s, bool mitKomma = false) => Tools.IsNumeric(s, mitKomma);
+		public static bool EqualsOB(this object a, object b) => Tools.EqualsOB(a, b);
+		public static string GetExtension(this string dateiName) => Tools.GetExtension(dateiName);
+		public static bool GleichCI(this string a, string b) => Tools.GleichCI(a, b);
+		public static bool IsEMail(this string s, bool mussVorhanden = true) => Tools.IsEMail(s, mussVorhanden);
+		public static string Date2Str(this DateTime? d) => Tools.Date2Str(d);
+		public static string Date2Str(this DateTime d) => Tools.Date2Str(d);
+		public static string ShortDate(this DateTime? d) => Tools.ShortDate(d);
+		public static string ShortDate(this DateTime d) => Tools.ShortDate(d);
+		public static string ShortTime(this DateTime? d) => Tools.ShortTime(d);
+		public static string ShortTime(this DateTime d) => Tools.ShortTime(d);
+
 		public static TValue GetValueOrDefault<TKey, TValue>(this IReadOnlyDictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue)
 		{
 			TValue value;

@@ -1,0 +1,13 @@
+#!/bin/bash
+# Installs what this project needs from Debian's packages (skips what is already there).
+set -euo pipefail
+PAKETE="mono-devel"
+fehlt=""
+for p in $PAKETE; do
+  dpkg -s "$p" >/dev/null 2>&1 || fehlt="$fehlt $p"
+done
+if [ -n "$fehlt" ]; then
+  export DEBIAN_FRONTEND=noninteractive
+  apt-get update
+  apt-get install -y --no-install-recommends $fehlt
+fi
