@@ -11,7 +11,7 @@ using System.Runtime.CompilerServices;
 using Utils;
 using static Utils.Extensions;
 using static Utils.Tools;
-using static Utils.dConv;
+using static DBTools.dConv;
 
 // Dieses Modul dient sowohl der Vorbereitung einer Einzelplatz-Umgebung
 // als auch der Anbindung an Datenbank-Systeme
@@ -1334,7 +1334,7 @@ namespace DBTools
         while (i < temp.Length)
         {
           string Name = temp[i++];
-          string Wert = Utils.dConv.NoNull(temp[i++]);
+          string Wert = dConv.NoNull(temp[i++]);
           TorbetroEnv[Name] = Wert;
         }
       }

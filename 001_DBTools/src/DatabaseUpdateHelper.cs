@@ -8,7 +8,6 @@ using Utils;
 
 namespace DBTools
 {
-  public delegate void DatabaseUpdateHelperDelegate();
 
   /// <summary>
   /// Helferklasse mit der über eine Strukturdefinition in DatabaseStructure.txt Aktualisierungen in einer Firebird-Datenbank bei Bedarf vorgenommen werden können.
@@ -564,7 +563,7 @@ namespace DBTools
       }
       else
       {
-        db.Commit(RenewTrans: true);
+        db.Commit(keep: true);
       }
     }
 
@@ -576,7 +575,7 @@ namespace DBTools
       }
       else
       {
-        db.Commit(RenewTrans: false);
+        db.Commit(keep: false);
       }
     }
 

@@ -681,7 +681,7 @@ namespace DBTools
         /// Statements are cached by exact SQL text. The HatParameter value of the first call wins
         /// for later calls with the same text.
         /// </summary>
-        public PreparedStatement GetPrepared(string sql, bool HatParameter)
+        public PreparedStatement GetPrepared(string sql, bool HatParameter = true)
         {
             PreparedStatement r;
             if (psCache.TryGetValue(sql, out r))

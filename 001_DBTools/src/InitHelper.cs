@@ -76,7 +76,7 @@ public static class InitHelper {
         MandantAdmin.ConnectDB(db, Cfg.ServerName);
         // Creating a "Default" tenant on an empty table guarantees the selection below finds at
         // least one tenant.
-        if (MandantAdmin.MainDB.DoSQL<int>(0, "SELECT COUNT(*) FROM Mandanten") == 0) {
+        if (MandantAdmin.MainDB.DoSQL(0, "SELECT COUNT(*) FROM Mandanten") == 0) {
             MandantAdmin.CreateNewMandant("Default", "Default");
         }
         return MandantAdmin;

@@ -194,7 +194,7 @@ namespace DBTools {
                             //erstellen DB-Verbindung aufbauen und Daten kopieren
                             var db = new Datenbank();
 
-                            db.CreateDB("", Path.ChangeExtension(DbName, "fdb5"), "TORBETRO", "DB_PASSWORD_PLACEHOLDER", Cfg.Torbetro_Charset, TORBETRO_SECRET);
+                            db.CreateDB("", Path.ChangeExtension(DbName, "fdb5"), "TORBETRO", Cfg.Torbetro_Passwort, Cfg.Torbetro_Charset, TORBETRO_SECRET);
                             // Definitions are loaded once before the data is restored and once
                             // afterwards with different flags, so the restore order between them
                             // must be kept.

@@ -45,7 +45,7 @@ namespace Utils
 
 		public bool Contains(T wert) => wert != null && index.Contains(wert);
 
-		public bool ContainsOne(IEnumerable<T> werte) => werte != null && werte.Any(Contains);
+		public bool ContainsOne(params T[] werte) => werte != null && werte.Any(Contains);
 
 		public void Clear()
 		{
