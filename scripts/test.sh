@@ -1,7 +1,10 @@
 #!/bin/bash
-# Installs what is missing, builds the solution and runs all tests.
+# Installs what is missing, builds the stand-ins and the solution, starts Firebird and runs all tests.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 bash scripts/install.sh
+bash scripts/stubs.sh
+bash scripts/firebird.sh
+export AeneasServer="${AeneasServer:-localhost}"
 dotnet build Aeneas.sln
 dotnet test Aeneas.sln --no-build

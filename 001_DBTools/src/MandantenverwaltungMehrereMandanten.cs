@@ -30,24 +30,31 @@ namespace DBTools {
 
         /// <summary>
         /// Richtet den Server ein: als SYSDBA (mit dem Passwort sysdba) wird der Benutzer TORBETRO
-        /// angelegt und, falls newSysdba angegeben ist, das SYSDBA-Passwort geändert. Ohne
-        /// SYSDBA-Passwort wird nur die Version über die Hauptdatenbank gelesen.
+        /// angelegt und, falls newSysdba angegeben ist, das SYSDBA-Passwort geändert; dazu dient die
+        /// Hauptdatenbank oder, solange es sie nicht gibt, eine vorübergehend angelegte Datenbank.
+        /// Ohne SYSDBA-Passwort wird nur die Version über die Hauptdatenbank gelesen.
         /// </summary>
         public static bool SetupServer(string aServer, out string version, string sysdba, string newSysdba) {
             version = "";
             var db = new Datenbank();
+            bool temporaer = false;
             try {
                 if (string.IsNullOrWhiteSpace(sysdba)) {
                     db = OpenDB(aServer);
                     if (db != null) version = db.GetHostVersion();
                     return true;
                 }
-                if (!db.Connect(aServer, "security.db", "SYSDBA", sysdba, "UTF8", null)) {
-                    Cfg.LogMsg("SetupServer: keine Verbindung als SYSDBA zu {0}", aServer);
-                    return false;
+                if (!db.Connect(aServer, MainDBName, "SYSDBA", sysdba, "UTF8", null)) {
+                    temporaer = true;
+                    db.CreateDB(aServer, DatenVerzeichnis.TrimEnd('/') + "/aeneas_setup.fdb", "SYSDBA", sysdba, "UTF8", null);
+                    if (!db.isConnected()) {
+                        Cfg.LogMsg("SetupServer: keine Verbindung als SYSDBA zu {0}", aServer);
+                        return false;
+                    }
                 }
                 version = db.GetHostVersion();
                 db.Execute("CREATE OR ALTER USER " + Cfg.Torbetro_Login + " PASSWORD " + dConv.Quote(Cfg.Torbetro_Passwort));
+                db.Execute("GRANT CREATE DATABASE TO USER " + Cfg.Torbetro_Login);
                 if (!string.IsNullOrWhiteSpace(newSysdba))
                     db.Execute("ALTER USER SYSDBA PASSWORD " + dConv.Quote(newSysdba));
                 db.Commit();
@@ -56,6 +63,7 @@ namespace DBTools {
                 Cfg.LogMsg("SetupServer({0}): {1}", aServer, ex.Message);
                 return false;
             } finally {
+                if (temporaer && db != null && db.isConnected()) db.DropDB();
                 db?.Disconnect();
             }
         }
