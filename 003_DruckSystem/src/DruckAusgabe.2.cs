@@ -10,6 +10,7 @@ using System.Text;
 using System.Drawing;
 using Cairo;
 using Format = Cairo.Format;
+using static DruckSystem.PageItem;
 using Rectangle = System.Drawing.Rectangle;
 
 namespace DruckSystem
@@ -701,7 +702,7 @@ namespace DruckSystem
 			i.page = true;
 			Items.Add(i);
 		}
-		public void Plot(Ausgabe aus, double dx, double dy, ClipRegion cl)
+		public void Plot(Ausgabe aus, double dx, double dy, ClipRegion cl = null)
 		{
 			foreach(PageItem i in Items)
 				i.Plot(aus, cl, dx, dy);

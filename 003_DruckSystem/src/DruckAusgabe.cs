@@ -603,7 +603,7 @@ namespace DruckSystem
             }
         }
 
-        public void KontextEinrichten(Context ctx , double scale , double DpiX , double DpiY)
+        public void KontextEinrichten(Context ctx , double scale , double DpiX = 72 , double DpiY = 72)
         {
             cc = ctx ;
             ctx.IdentityMatrix() ;
@@ -632,7 +632,7 @@ namespace DruckSystem
         // Das Dialogergebnis "Schließen" loescht auch aktuelle Druckdaten
         // Dagegen soll "Nach hinten" und "Nach vorne" optional auf die Seitenpufferliste
         // kopiert werden, welche nur vom 'Vorlagen'-Button userinteraktiv geleert wird.
-        public void SeitenSpeicherLöschen(bool BeiseiteLegen)
+        public void SeitenSpeicherLöschen(bool BeiseiteLegen = false)
         {
             if(BeiseiteLegen)
             {

@@ -84,7 +84,10 @@ namespace DruckSystem
         Druck = 0,
         Vorschau = 1,
         PDFDatei = 2,
-        HTMLDatei = 3
+        HTMLDatei = 3,
+        DruckVorschau = Vorschau,
+        PdfVorschau = PDFDatei,
+        PDF = PDFDatei
     }
 
     public delegate void DruckAusführung(DruckAusgabe ds); // zum Erzeugen einer beliebigen Ausgabe

@@ -216,6 +216,23 @@ namespace flDatabase
         public abstract string GetLoadFields();
 
         /// <summary>
+        /// Takes the values of a table row (column 0 is the object itself) into the fields; a
+        /// type without editable columns takes none.
+        /// </summary>
+        public virtual void WerteSpeichern(object[] o, IFlueMa fm, ref bool up, out int idx)
+        {
+            idx = 1;
+        }
+
+        /// <summary>
+        /// Writes the fields into a table row from position idx on; a type without editable
+        /// columns writes none.
+        /// </summary>
+        public virtual void WerteLaden(object[] o, IFlueMa fm, ref int idx)
+        {
+        }
+
+        /// <summary>
         /// The WertSpeichern overloads convert an incoming value to the field's type and OR a
         /// change flag into up. They never reset up, so one flag can collect changes across many
         /// fields.

@@ -5,8 +5,6 @@ using System.Data;
 using DBTools;
 using flInterface;
 using Utils;
-using UtilsGUI.DialogControls;
-using flTische;
 
 namespace flDatabase
 {

@@ -481,6 +481,16 @@ namespace flDatabase
     }
   }
 
+  /// <summary>
+  /// A reference that is loaded on first use; DBObjekt.Update unpacks it.
+  /// </summary>
+  public interface ILazyLoad
+  {
+    Type Type { get; }
+    IDBObjekt Obj { get; }
+    bool Loaded { get; }
+  }
+
   public class LazyLoad<T> : ILazyLoad where T : IDBObjekt
   {
     public Type Type => typeof(T);

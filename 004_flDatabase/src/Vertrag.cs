@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 
 using Utils;
 using DBTools;
-using DocMan;
 
 using flInterface;
 

@@ -57,5 +57,6 @@ namespace flInterface
         Zähler,
         ZählerStand,
         Verträge,
+        Egal = Keiner,
     }
 }

@@ -520,5 +520,26 @@ namespace flInterface
 		Doc_VersandMailText                               =             453,
 		WordDir                                           =             454,
 		WordFile                                          =             455,
+		/// <summary>
+		/// Names under which SpaltenInfo.ev() reads an area's column settings: each is the
+		/// Reihenfolge key of the area's seven-key block, so ev() reaches the whole block from it.
+		/// </summary>
+		UK_Reihenfolge                                    =             SPU_Reihenfolge,
+		WE_Reihenfolge                                    =             SPW_Reihenfolge,
+		ET_Reihenfolge                                    =             SPE_Reihenfolge,
+		RÄ_Reihenfolge                                    =             SPR_Reihenfolge,
+		HF_Reihenfolge                                    =             SPH_Reihenfolge,
+		BÜ_Reihenfolge                                    =             SPF_Reihenfolge,
+		AD_Reihenfolge                                    =             SPA_Reihenfolge,
+		AR_Reihenfolge                                    =             SPAB_Reihenfolge,
+		SZ_Reihenfolge                                    =             SPS_Reihenfolge,
+		PE_Reihenfolge                                    =             SPP_Reihenfolge,
+		BC_Reihenfolge                                    =             SPK_Reihenfolge,
+		CO_Reihenfolge                                    =             SPSO_Reihenfolge,
+		ST_Reihenfolge                                    =             SST_Reihenfolge,
+		KO_Reihenfolge                                    =             SUB_Reihenfolge,
+		KI_Reihenfolge                                    =             SKU_Reihenfolge,
+		KU_Reihenfolge                                    =             SFK_Reihenfolge,
+		CI_Reihenfolge                                    =             SFM_Reihenfolge,
     }
 }

@@ -1,8 +1,7 @@
-using Utils3;
+using Utils;
 using System;
 using System.Collections.Generic;
-using DBToolsNG;
-using static flInterface.DBConst;
+using DBTools;
 
 namespace flInterface
 {

@@ -1,5 +1,5 @@
 using System;
-using Utils3;
+using Utils;
 
 
 namespace flInterface

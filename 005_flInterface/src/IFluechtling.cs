@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Utils3;
-using DBToolsNG;
-using static flInterface.DBConst;
+using Utils;
+using DBTools;
 
 namespace flInterface
 {

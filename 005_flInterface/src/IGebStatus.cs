@@ -1,6 +1,6 @@
 using System;
-using Utils3;
-using DBToolsNG;
+using Utils;
+using DBTools;
 
 namespace flInterface
 {

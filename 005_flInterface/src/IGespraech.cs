@@ -1,5 +1,5 @@
-using Utils3;
-using DBToolsNG;
+using Utils;
+using DBTools;
 
 namespace flInterface
 {

@@ -1,8 +1,8 @@
 using System;
 using System.Collections;
-using Utils3;
+using Utils;
 using System.Collections.Generic;
-using DBToolsNG;
+using DBTools;
 
 namespace flInterface
 {

@@ -1,7 +1,6 @@
 using System;
-using Utils3;
-using DBToolsNG;
-using static flInterface.DBConst;
+using Utils;
+using DBTools;
 
 namespace flInterface
 {

@@ -19,7 +19,7 @@ namespace flInterface
         /// Columns start visible only if they may be visible, and are always in the table with
         /// automatic width (-1).
         /// </summary>
-        public SpaltenDaten(string Name, int Nummer, string Beschreibung, bool KannSichtbar = true, bool Pflichtfeld = false)
+        public SpaltenDaten(string Name, int Nummer, string Beschreibung = "", bool KannSichtbar = true, bool Pflichtfeld = false)
         {
             this.Name = Name;
             this.Nummer = Nummer;

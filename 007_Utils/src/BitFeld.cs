@@ -107,7 +107,7 @@ namespace Utils
 			}
 		}
 
-		public void SetRange(int von, int bis, bool wert)
+		public void SetRange(int von, int bis, bool wert = true)
 		{
 			for (int i = von; i <= bis; i++)
 			{
