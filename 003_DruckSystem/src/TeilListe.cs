@@ -43,7 +43,7 @@ namespace DruckSystem
 		public abstract double AddSkip(double skip);
 		public abstract double AddLine(double LineWidth, Color LineColor);
 		public abstract double AddString(string Wort, SchriftDefinition Font, bool Senkrecht, Color fg);
-		public abstract double AddText(string Text, SchriftDefinition Font, Color fg, double Breite, Ausrichtung Format);
+		public abstract double AddText(string Text, SchriftDefinition Font, Color fg, double Breite, Ausrichtung Format = Ausrichtung.Links);
 
 		protected TeilListe(DruckAusgabe da)
 		{

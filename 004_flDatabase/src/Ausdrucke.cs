@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Text;
 using Cairo;
+using Path = System.IO.Path;
 using DBTools;
 using DruckSystem;
 using flInterface;

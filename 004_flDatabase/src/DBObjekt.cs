@@ -346,7 +346,7 @@ namespace flDatabase
         /// The load marker is set before the id check, so even an unsaved object (id 0) is stamped
         /// and its extra fields are marked unloaded.
         /// </summary>
-        public virtual void Load(IFlueMa fm, bool isNew)
+        public virtual void Load(IFlueMa fm, bool isNew = false)
         {
             SetLoadMarker(fm);
             if (id == 0) return;

@@ -1077,7 +1077,7 @@ AND Trim(Familie)<>''" );
                         // Every table whose definition line mentions loeschmarker gets a
                         // LoeschMarker column.
                         foreach ( var item in upd.defFileItems ) {
-                            if ( item.ItemTyp==Typ.tabelle && item.Line.ToLower().Contains( "loeschmarker" )) {
+                            if ( item.ItemTyp==Typ.TABLE && item.Line.ToLower().Contains( "loeschmarker" )) {
                                 upd.NachtraeglichTabelleAendern( item.ItemName, "LoeschMarker", "Zeitpunkt", null, false, null, true );
                             }
                         }

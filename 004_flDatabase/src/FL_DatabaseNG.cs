@@ -415,7 +415,7 @@ namespace flDatabase {
 					int rId = db.GetPrepared("SELECT id FROM Rollen WHERE Name='Alles freigegeben'", false).DoSQL(0);
 					db.GetPrepared("INSERT INTO PersonenRollen(Person,Rolle) VALUES (?,?)").Execute(pId, rId);
 					var ps = db.GetPrepared("UPDATE OR INSERT INTO RollenRechte (Rolle,Recht,Wert) VALUES (?,?,2)");
-					foreach (Berechtigung rc in Enum.GetValues(typeof(Berechtigung))) {
+					foreach (Berechtigung rc in System.Enum.GetValues(typeof(Berechtigung))) {
 						ps.Execute(rId, (int)rc);
 					}
 				}

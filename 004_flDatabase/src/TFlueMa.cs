@@ -956,7 +956,7 @@ namespace flDatabase {
 		/// Generiert ein vorbereitetes Statement über die parameterisierte Anfrage.
 		/// </summary>
 		/// <returns>Das Ergebnis</returns>
-		public PreparedStatement GetPs(Type t, string sPrefix, string sSum, string sWhere, string sOrderBy, object[] pl) {
+		public PreparedStatement GetPs(Type t, string sPrefix, string sSum, string sWhere, string sOrderBy, params object[] pl) {
 			GetDB();
 			try {
 				var sb = new StringBuilder();

@@ -546,6 +546,36 @@ namespace flDatabase
 		/// Saves the plain columns first, then replaces the current history entry for each dated
 		/// group that was changed.
 		/// </summary>
+		/// <summary>
+		/// Führt eine Verlaufstabelle (Status, GebStatus, Titel, KostenTraeger) nach: ohne
+		/// Bezeichnung wird der aktuelle Eintrag beendet, bei gleicher Bezeichnung bekommt er die
+		/// neuen Daten, bei einer anderen wird er mit dem Beginn des neuen beendet und ein neuer
+		/// angelegt. Liefert den nun aktuellen Eintrag oder null.
+		/// </summary>
+		private T SetVonBisBezeichnung<T>(IFlueMa fm, T akt, string bezeichnung, DateTime? von, DateTime? bis) where T : class, IVonBisBezeichnung {
+			var beginn = von ?? DateTime.Today;
+			if ( akt != null && akt.id > 0 ) {
+				if ( !string.IsNullOrWhiteSpace(bezeichnung) && Tools.Gleich(akt.Bezeichnung, bezeichnung) ) {
+					akt.DatumVon = von ?? akt.DatumVon;
+					akt.DatumBis = bis;
+					akt.DatenSpeichern(fm);
+					return akt;
+				}
+				if ( !akt.DatumBis.HasValue || akt.DatumBis > beginn ) {
+					akt.DatumBis = beginn;
+					akt.DatenSpeichern(fm);
+				}
+			}
+			if ( string.IsNullOrWhiteSpace(bezeichnung) ) return null;
+			T neu = fm.NewItem<T>();
+			neu.Fluechtling = this;
+			neu.Bezeichnung = bezeichnung;
+			neu.DatumVon = beginn;
+			neu.DatumBis = bis;
+			neu.DatenSpeichern(fm);
+			return neu;
+		}
+
 		public override void DatenSpeichern(IFlueMa fm) {
 			fm.GetDB();
 			try {
@@ -796,7 +826,7 @@ namespace flDatabase
 					PreparedStatement p = fm.GetPrepared("SELECT COUNT(*) FROM Fluechtlinge_a WHERE KennNummer=? AND id<>?");
 					p.SetParam(0,KennNummer);
 					p.SetParam(1,id);
-					if ( p.DoSQL() >= 1 ) {
+					if ( p.DoSQL(0) >= 1 ) {
 						msg = string.Format("Die Kennnummer '{0}' wird bereits verwendet",KennNummer);
 						return true;
 					}
@@ -805,7 +835,7 @@ namespace flDatabase
 					PreparedStatement p = fm.GetPrepared("SELECT COUNT(*) FROM Fluechtlinge_a WHERE ImportNummer=? AND id<>?");
 					p.SetParam(0,ImportNummer);
 					p.SetParam(1,id);
-					if ( p.DoSQL() >= 1 ) {
+					if ( p.DoSQL(0) >= 1 ) {
 						msg = string.Format("Die Import-Nummer '{0}' wird bereits verwendet",ImportNummer);
 						return true;
 					}
@@ -814,7 +844,7 @@ namespace flDatabase
 					PreparedStatement p = fm.GetPrepared("SELECT COUNT(*) FROM Fluechtlinge_a WHERE DebitorKennung=? AND id<>?");
 					p.SetParam(0,DebitorKennung);
 					p.SetParam(1,id);
-					if ( p.DoSQL() >= 1 ) {
+					if ( p.DoSQL(0) >= 1 ) {
 						msg = string.Format("Die Debitor-Kennung '{0}' wird bereits verwendet",DebitorKennung);
 						return true;
 					}
@@ -839,7 +869,7 @@ namespace flDatabase
 						p.SetParam(1,Vorname);
 						p.SetParam(2,GeburtsDatum);
 						p.SetParam(3,id);
-						if ( p.DoSQL() >= 1 ) {
+						if ( p.DoSQL(0) >= 1 ) {
 							msg = "Es gibt bereits eine Person mit dem Namen '"+Name+", "+Vorname+"', geb. "+Tools.ShortDate(GeburtsDatum);
 							return true;
 						}
@@ -848,7 +878,7 @@ namespace flDatabase
 						p.SetParam(0,Name);
 						p.SetParam(1,Vorname);
 						p.SetParam(2,id);
-						if ( p.DoSQL() >= 1 ) {
+						if ( p.DoSQL(0) >= 1 ) {
 							msg = "Es gibt bereits eine Person mit dem Namen '"+Name+", "+Vorname+"'";
 							return true;
 						}

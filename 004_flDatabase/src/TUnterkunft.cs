@@ -154,7 +154,7 @@ namespace flDatabase
 
 		public override void DatenSpeichern( IFlueMa fm )
 		{
-			var db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				BeginUpdate( fm );
@@ -311,7 +311,7 @@ namespace flDatabase
 		public IUnterkunftHaftungsFall[] GetHaftungsFaelle( IFlueMa fm, DateTime? dVon = null, DateTime? dBis = null )
 		{
 			TFlueMa flm = (TFlueMa)fm;
-			var db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				StringBuilder sb = new StringBuilder();
@@ -341,7 +341,7 @@ namespace flDatabase
 		public IUnterkunftZähler[] GetZähler( IFlueMa fm )
 		{
 			var flm = (TFlueMa)fm;
-			var db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				return flm.GetAll<IUnterkunftZähler>( "Unterkunft=?", "Art", id );
@@ -355,7 +355,7 @@ namespace flDatabase
 		public IUnterkunftBetriebskosten[] GetBetriebskosten( IFlueMa fm, DateTime? dVon = null, DateTime? dBis = null, string Art = null, IUnterkunftWohnEinheit we = null, IUnterkunftRaum ra = null )
 		{
 			var flm = (TFlueMa)fm;
-			var db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				StringBuilder sb = new StringBuilder( "Unterkunft=?" );
@@ -400,7 +400,7 @@ namespace flDatabase
 		public IUnterkunftVertrag[] GetVerträge( IFlueMa fm, DateTime? dVon = null, DateTime? dBis = null, string Art = null )
 		{
 			var flm = (TFlueMa)fm;
-			var db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				StringBuilder sb = new StringBuilder( "Unterkunft=?" );
@@ -431,7 +431,7 @@ namespace flDatabase
 		public IUnterkunftProtokoll[] GetProtokoll( IFlueMa fm, string kategorie, DateTime? dtVon, DateTime? dtBis, string verfasser )
 		{
 			var flm = (TFlueMa)fm;
-			var db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				StringBuilder sb = new StringBuilder( "Unterkunft=?" );
@@ -509,7 +509,7 @@ namespace flDatabase
 		public IUnterbringung[] GetUnterbringungen( IFlueMa fm, DateTime? dVon, DateTime? dBis, bool OhneRaum = false, IUnterkunftRaum raum = null )
 		{
 			var flm = (TFlueMa)fm;
-			var db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				StringBuilder sb = new StringBuilder( "Unterkunft=?" );
@@ -547,7 +547,7 @@ namespace flDatabase
 		public int CountUnterbringungen( IFlueMa fm, DateTime Stichtag )
 		{
 			var flm = (TFlueMa)fm;
-			var db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				return flm.GetCount<IUnterbringung>( "Unterkunft=? AND (DatumBis IS NULL OR DatumBis>=?) AND (DatumVon IS NULL OR DatumVon<=?)", id, Stichtag, Stichtag );
@@ -561,7 +561,7 @@ namespace flDatabase
 		public int CountBetten( IFlueMa fm )
 		{
 			var flm = (TFlueMa)fm;
-			var db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				// Missing bed counts are treated as zero, so a room without values adds nothing to
@@ -577,7 +577,7 @@ namespace flDatabase
 		public double FlächenSumme( IFlueMa fm )
 		{
 			var flm = (TFlueMa)fm;
-			var db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				return flm.GetSum<IUnterkunftRaum>( "Unterkunft=?", "sum(Flaeche)", id );
@@ -686,7 +686,7 @@ namespace flDatabase
 		public IFluechtling[] GetFluechtlinge( IFlueMa fm, DateTime? Stichtag = null )
 		{
 			var flm = (TFlueMa)fm;
-			var db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				return flm.GetItem<IFluechtling>( GetFluechtlingePS( flm, Stichtag, null ) );
@@ -700,7 +700,7 @@ namespace flDatabase
 		public int[] GetFluechtlingeID( IFlueMa fm, DateTime? Stichtag = null )
 		{
 			var flm = (TFlueMa)fm;
-			var db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				return GetFluechtlingePS( flm, Stichtag, "id" ).aDoSQL_i();

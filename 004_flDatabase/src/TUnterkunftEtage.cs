@@ -50,7 +50,7 @@ namespace flDatabase
 
 		public override void DatenSpeichern(IFlueMa fm)
 		{
-			IDBInterface db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				BeginUpdate(fm);

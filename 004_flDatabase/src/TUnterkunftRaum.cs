@@ -70,7 +70,7 @@ namespace flDatabase
 		{
 			if (id <= 0)
 				return 0;
-			IDBInterface db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				return ((TFlueMa)fm).GetCount<IUnterbringung>("Raum=?"
@@ -93,7 +93,7 @@ namespace flDatabase
 		{
 			if (id <= 0)
 				return 0;
-			IDBInterface db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 
@@ -200,7 +200,7 @@ namespace flDatabase
 
 		public override void DatenSpeichern(IFlueMa fm)
 		{
-			IDBInterface db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				BeginUpdate(fm);

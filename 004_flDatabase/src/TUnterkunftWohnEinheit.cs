@@ -95,7 +95,7 @@ namespace flDatabase
 
 		public override void DatenSpeichern(IFlueMa fm)
 		{
-			IDBInterface db = fm.GetDB();
+			fm.GetDB();
 			try
 			{
 				BeginUpdate(fm);

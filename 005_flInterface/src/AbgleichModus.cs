@@ -13,5 +13,13 @@ namespace flInterface
 		Keiner = 0,
 		Überschreiben,
 		Beibehalten,
+		/// <summary>vorhandene Datensätze ändern, keine neuen anlegen</summary>
+		Abgleich,
+		/// <summary>vorhandene Datensätze ändern, fehlende neu anlegen</summary>
+		AbgleichUndNeu,
+		/// <summary>Abgleich über Name und Vorname, fehlende neu anlegen</summary>
+		NameVorname,
+		/// <summary>Abgleich über den Wert des Abgleichfeldes, fehlende neu anlegen</summary>
+		WertFeldvergleich,
 	}
 }

@@ -35,5 +35,11 @@ namespace flInterface
         MaterialVerbleib,
         CheckListe,
         Vorgaenge,
+        Sprachkursbedarf = SprachKursBedarf,
+        Sprachinteressen = SprachInteressen,
+        Belegungsliste = BelegungsListe,
+        Gespräche = Gespraeche,
+        Checklisten = CheckListe,
+        Vorgänge = Vorgaenge,
     }
 }

@@ -524,6 +524,33 @@ namespace flInterface
 		/// Names under which SpaltenInfo.ev() reads an area's column settings: each is the
 		/// Reihenfolge key of the area's seven-key block, so ev() reaches the whole block from it.
 		/// </summary>
+		INKREMENT_KENNNUMMER                              =             456,
+		UNTERK_ZUSATZSPALTEN                              =             457,
+		NameVorname2Zeilen                                =             458,
+		BelegerLang                                       =             459,
+		AnschriftenKompakt                                =             460,
+		/// <summary>
+		/// Names under which the program reads the keys above.
+		/// </summary>
+		SMTPServer                                        =             EMail_Server,
+		SMTPAbsender                                      =             EMail_Absender,
+		SMTPLogin                                         =             EMail_Login,
+		SMTPPasswort                                      =             EMail_Passwort,
+		SMTPEncrypt                                       =             EMail_SSL,
+		SV_Plz                                            =             SV_PLZ,
+		START_KENNNUMMER                                  =             KN_Prefix,
+		LAENGE_KENNNUMMER                                 =             KN_Ziffern,
+		PLAUSIS_KENN                                      =             PL_Kennnummer,
+		PLAUSIS_IMPORT                                    =             PL_ImportNummer,
+		PLAUSIS_DEBIT                                     =             PL_DebitorKennung,
+		PLAUSI_NAMEN_EINDEUTIG                            =             PL_NameVorname,
+		DOKMAN                                            =             DokMan_Host,
+		UnterbringungOhneStrasse                          =             UnterkunftOhneStrasse,
+		UnterbringungOhneRaum                             =             AnschriftOhneRaum,
+		Sichtbar                                          =             SP_Sichtbar,
+		SpaltenNamen                                      =             SP_Sichtbar,
+		AnzahlSpalten                                     =             SP_Tabelle,
+		SpaltenFamilienNamen                              =             SP_Tabelle,
 		UK_Reihenfolge                                    =             SPU_Reihenfolge,
 		WE_Reihenfolge                                    =             SPW_Reihenfolge,
 		ET_Reihenfolge                                    =             SPE_Reihenfolge,

@@ -26,5 +26,20 @@ namespace flInterface
         RaumFormular,
         SonstigerCode = 17,
         UnterkunftFormular,
+        Sollstellung,
+        /// <summary>
+        /// Names under which the program asks for the kinds above.
+        /// </summary>
+        Unbestimmt = Alle,
+        Email = Mailvorlage,
+        Dokument = Formular,
+        BIS = Formular,
+        Bewohnerliste = Formular,
+        Schreiben = FluechtlingsFormular,
+        BriefA4 = FluechtlingsFormular,
+        Serienbrief = FluechtlingsFormular,
+        Tabelle = ExportVorlage,
+        Zimmer = RaumFormular,
+        Unterkunft = UnterkunftFormular,
     }
 }

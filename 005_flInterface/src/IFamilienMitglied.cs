@@ -18,7 +18,7 @@ namespace flInterface
     /// JGVONBIS    SmallDateTime     Mitgliedschaft
     /// JGTREU      TinyInt	      Nur-Information
     /// </remarks>
-    public interface IFamilienMitglied : IVonBis
+    public interface IFamilienMitglied : IVonBis, IDBObjekt
     {
         /// <value>
         /// Flüchtlingsobjekt

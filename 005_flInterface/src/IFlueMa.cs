@@ -891,19 +891,19 @@ namespace flInterface
         /// <summary>
         /// Blob storage under a key; compress must match on reading and writing.
         /// </summary>
-        String GetBLOB(String bId, bool compress);
+        String GetBLOB(String bId, bool compress = true);
         /// <summary>
         /// Reads a stored blob as a byte array.
         /// </summary>
-        byte[] GetBLOBBytes(String bId, bool compress);
+        byte[] GetBLOBBytes(String bId, bool compress = true);
         /// <summary>
         /// PutBlob returns the key that GetBLOB then uses.
         /// </summary>
-        String PutBlob(String s, bool compress);
+        String PutBlob(String s, bool compress = true);
         /// <summary>
         /// Stores a byte array and returns its key.
         /// </summary>
-        String PutBlob(byte[] s, bool compress);
+        String PutBlob(byte[] s, bool compress = true);
 
 
         /// <summary>

@@ -66,7 +66,7 @@ namespace flInterface
 		/// <summary>
 		/// NurBenachrichtigungen limits the result to people flagged for notifications.
 		/// </summary>
-		IUnterkunftPerson[] GetPersonen(IFlueMa fm, bool NurBenachrichtigungen);
+		IUnterkunftPerson[] GetPersonen(IFlueMa fm, bool NurBenachrichtigungen = false);
 		IUnterkunftPerson FindPerson(IFlueMa fm, string name, string vorname);
 		IUnterkunftPerson FindPerson(IFlueMa fm, IPerson p);
 

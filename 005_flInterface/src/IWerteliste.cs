@@ -6,7 +6,9 @@ namespace flInterface
 	public enum ImportBereich
 	{
 		Flüchtlinge = 1,
-		Unterkünfte = 2
+		Unterkünfte = 2,
+		Flüchtling = Flüchtlinge,
+		Unterkunft = Unterkünfte
 	}
 
 	/// <summary>

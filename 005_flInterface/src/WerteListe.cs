@@ -65,4 +65,74 @@ namespace flInterface
         // Ab hier benutzerdefinierte Listen
         public const int UserMin = 100;
     }
+
+    /// <summary>
+    /// Names under which the data layer addresses the lists of WerteListe.
+    /// </summary>
+    public static class Wertelisten
+    {
+        public const int Nationalität = WerteListe.Nationalitaet;
+        public const int Niveau = WerteListe.SprachNiveau;
+        public const int Abschluss = WerteListe.Abschluesse;
+        public const int Sprache = WerteListe.Sprachen;
+        public const int Schulung = WerteListe.SelbstEinschaetzung;
+        public const int PersonenStatus = WerteListe.PersonenStatus;
+        public const int Abgangsgrund = WerteListe.AbgangsGruende;
+        public const int BildungsArt = WerteListe.BildungArt;
+        public const int BildungsTyp = WerteListe.BildungTyp;
+        public const int Funktion = WerteListe.Rolle;
+        public const int FluechtlingsStatus = WerteListe.FluechtlingStatus;
+        public const int Religion = WerteListe.Religion;
+        public const int Vorgaenge = WerteListe.Antraege;
+        public const int Familienstand = WerteListe.FamilienStand;
+        public const int FamilieIn = WerteListe.FamilieIn;
+        public const int Ethnie = WerteListe.Ethnie;
+        public const int AufenthaltsTitel = WerteListe.AufenthaltsTitel;
+        public const int Stadtteil = WerteListe.StadtTeil;
+        public const int UnterkunftsArt = WerteListe.UnterkunftsArt;
+        public const int ArbeitsgelegenheitArt = WerteListe.ArbeitsgelegenheitArt;
+        public const int KursBezeichnung = WerteListe.KursBezeichnung;
+        public const int AdressKategorie = WerteListe.AdressKategorien;
+        public const int FinanzKategorie = WerteListe.FinanzKategorien;
+        public const int KrankenscheinKategorie = WerteListe.KrankenKategorien;
+        public const int MaterialStatus = WerteListe.MaterialStatus;
+        public const int MaterialPrüfungArt = WerteListe.MaterialPrüfArt;
+        public const int DokumentKategorie = WerteListe.DokumentKategorie;
+        public const int GesprächKategorie = WerteListe.GesprächKategorie;
+        public const int ProtokollKategorie = WerteListe.ProtokollKategorie;
+        public const int KostenTraeger = WerteListe.KostenTräger;
+        public const int AufenthaltsTitelSchutz = WerteListe.SchutzLabel;
+        public const int WiderspruchKategorie = WerteListe.WiderspruchKategorien;
+        public const int BetriebskostenArten = WerteListe.BetriebskostenArt;
+        public const int GebührenStatus = WerteListe.GebührenStatus;
+        public const int Zaehler = WerteListe.ZählerArt;
+        public const int Überlassung = WerteListe.UnterkunftÜberlassung;
+        public const int AnbieterArt = WerteListe.UnterkunftAnbieterArt;
+    }
+
+    /// <summary>
+    /// Names under which the refugee placeholders address the lists of WerteListe.
+    /// </summary>
+    public static class Werteliste
+    {
+        public const int NATIONALITAET = WerteListe.Nationalitaet;
+        public const int STATUS = WerteListe.FluechtlingStatus;
+        public const int RELIGIONEN = WerteListe.Religion;
+        public const int ETHNIE = WerteListe.Ethnie;
+        public const int AUFENTHALT_TITEL = WerteListe.AufenthaltsTitel;
+        public const int KOSTENTRAEGER = WerteListe.KostenTräger;
+    }
+
+    /// <summary>
+    /// The editor types of dynamic fields, under the names the data layer uses.
+    /// </summary>
+    public enum Dyn_Werte
+    {
+        dw_date = WerteListe.tDatum,
+        dw_num = WerteListe.tInteger,
+        dw_betrag = WerteListe.tWährung,
+        dw_double = WerteListe.tKommazahl,
+        dw_AutoInc = WerteListe.tAutoIncrement,
+        dw_mail = WerteListe.tEMail,
+    }
 }

@@ -29,6 +29,7 @@ namespace Utils
 		public static string ShortDate(this DateTime d) => Tools.ShortDate(d);
 		public static string ShortTime(this DateTime? d) => Tools.ShortTime(d);
 		public static string ShortTime(this DateTime d) => Tools.ShortTime(d);
+		public static string GetAnrede(this string g, bool akkusativ = false) => akkusativ ? Tools.GetAnredeN(g) : Tools.GetAnrede(g);
 
 		public static TValue GetValueOrDefault<TKey, TValue>(this IReadOnlyDictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue)
 		{

@@ -125,11 +125,13 @@ namespace Utils
 
 		public int Count => dict.Count;
 
-		public IEnumerable<T> Keys => dict.Keys;
+		public T[] Keys() => dict.Keys.ToArray();
+
+		public T[] GetKeys() => Keys();
+
+		public int Get(T key) => this[key];
 
 		public int Add(T key, int anzahl = 1) => this[key] = this[key] + anzahl;
-
-		public int Summe => dict.Values.Sum();
 
 		public void Clear() => dict.Clear();
 
@@ -170,10 +172,11 @@ namespace Utils
 	{
 		private readonly Dictionary<K, List<V>> dict = new Dictionary<K, List<V>>();
 
-		public void Add(K key, V wert)
+		public void Add(K key, V wert, params V[] weitere)
 		{
 			if (!dict.TryGetValue(key, out List<V> l)) dict[key] = l = new List<V>();
 			l.Add(wert);
+			l.AddRange(weitere);
 		}
 
 		public V[] Get(K key) => key != null && dict.TryGetValue(key, out List<V> l) ? l.ToArray() : new V[0];
@@ -184,7 +187,7 @@ namespace Utils
 
 		public IEnumerable<K> Keys => dict.Keys;
 
-		public int Count => dict.Count;
+		public int Count(K key) => key != null && dict.TryGetValue(key, out List<V> l) ? l.Count : 0;
 
 		public void Clear() => dict.Clear();
 

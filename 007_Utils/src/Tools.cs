@@ -215,6 +215,8 @@ namespace Utils
 			return null;
 		}
 
+		public static bool GetBool(object o, bool def) => Leer(o) ? def : GetBool(o);
+
 		public static bool GetBool(object o)
 		{
 			switch (o)
@@ -403,6 +405,8 @@ namespace Utils
 		public static string ShowDouble(double? wert) => wert.HasValue ? wert.Value.ToString("0.##", de) : "";
 
 		public static double Round2(double wert) => Math.Round(wert, 2, MidpointRounding.AwayFromZero);
+
+		public static double? Round2(double? wert) => wert.HasValue ? Round2(wert.Value) : (double?)null;
 
 		private static readonly string[] Einer = { "", "ein", "zwei", "drei", "vier", "fünf", "sechs", "sieben", "acht", "neun", "zehn", "elf", "zwölf", "dreizehn", "vierzehn", "fünfzehn", "sechzehn", "siebzehn", "achtzehn", "neunzehn" };
 		private static readonly string[] Zehner = { "", "", "zwanzig", "dreißig", "vierzig", "fünfzig", "sechzig", "siebzig", "achtzig", "neunzig" };
