@@ -6,10 +6,12 @@ namespace Tests
 {
 	public class MandantenTests
 	{
+		// Vor dem ersten Zugriff auf Cfg geladen: Mono bindet die Aufrufe der Datenbank beim Übersetzen.
+		public MandantenTests() => Firebird.Bereit();
+
 		[Fact]
 		public void MandantWirdAngelegtAufgelistetUndGewählt()
 		{
-			Firebird.Bereit();
 			Cfg.ServerName = Firebird.Server;
 			Cfg.AnwendungName = "Aeneas";
 			Cfg.DefFile = new[] { "CREATE TABLE Notizen (id INTEGER NOT NULL PRIMARY KEY, Text VARCHAR(50))" };

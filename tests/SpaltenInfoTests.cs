@@ -34,7 +34,7 @@ namespace Tests
 					for (int i = 0; i < k.Length; i++)
 					{
 						Assert.True(k[i] > EnvVal.SP_Vor_Dummy && k[i] < EnvVal.SP_Nach_Dummy, $"{b}/{typ}: {k[i]}");
-						Assert.Equal(SpSchlüssel[i].ToString().Substring(3), k[i].ToString().Split('_').Last());
+						Assert.Equal(i, (int)k[i] - (int)Schlüssel(b, typ)[0]);
 						Assert.False(belegt.TryGetValue(k[i], out string anderer), $"{b}/{typ} und {anderer} teilen {k[i]}");
 						belegt[k[i]] = $"{b}/{typ}";
 					}
