@@ -79,7 +79,7 @@ namespace flDatabase {
             DBTools.Cfg.GetDBConnect( server, mandant, createMDT );
 
 			var dB = new DBTools.Datenbank();
-            dB.Connect( DBTools.Cfg.ServerName, DBTools.Cfg.mdt.DbName, "TORBETRO", "<DB_PASSWORD>", DBTools.Cfg.Torbetro_Charset, DBTools.Cfg.mdt.DbKey );
+            dB.Connect( DBTools.Cfg.ServerName, DBTools.Cfg.mdt.DbName, "TORBETRO", DBTools.Cfg.Torbetro_Passwort, DBTools.Cfg.Torbetro_Charset, DBTools.Cfg.mdt.DbKey );
 
 			if ( !dB.isConnected() ) return false;
 

@@ -36,7 +36,7 @@ namespace flDatabase {
 
 			FirstUse = DateTime.Now;
 			db = new Datenbank();
-			db.Connect(server, database, "TORBETRO", "DB_PASSWORD_PLACEHOLDER", Cfg.Torbetro_Charset, dbKey, 0);
+			db.Connect(server, database, "TORBETRO", Cfg.Torbetro_Passwort, Cfg.Torbetro_Charset, dbKey, 0);
 			Cfg.LogMsg("DBAktualisierungen({0})", mandant);
 			try {
 				Cfg.InitSessionCounter(db);

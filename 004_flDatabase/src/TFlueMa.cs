@@ -312,7 +312,7 @@ namespace flDatabase {
 		/// <returns>.</returns>
 		/// <param name="b">Bereiche.</param>
 		public Type GetType(DynBereiche b) {
-			return GetType(b);
+			return DBObjekt.GetType(b);
 		}
 
 		/// <summary>

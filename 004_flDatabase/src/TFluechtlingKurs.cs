@@ -213,7 +213,7 @@ namespace flDatabase
 		public IDruckJob[] GetDruckJobs(IFlueMa fm) {
 			fm.GetDB();
 			try {
-				return ((TFlueMa)fm).GetAll<IDruckJob>("WHERE KursTeilnehmer=?", "ZeitMarke", id);
+				return ((TFlueMa)fm).GetAll<IDruckJob>("KursTeilnehmer=?", "ZeitMarke", id);
 			}
 			finally {
 				fm.ReleaseDB();

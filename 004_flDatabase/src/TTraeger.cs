@@ -503,7 +503,7 @@ namespace flDatabase
             fm.GetDB();
             try
             {
-                return ((TFlueMa)fm).GetAll<IDruckJob>("WHERE Kurs=?", "ZeitMarke", id);
+                return ((TFlueMa)fm).GetAll<IDruckJob>("Kurs=?", "ZeitMarke", id);
             } finally
             {
                 fm.ReleaseDB();
