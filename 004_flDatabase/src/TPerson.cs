@@ -34,6 +34,8 @@ public class TPerson: DBObjekt, IPerson {
         public string Fax         { get; set; }
         public string eMail       { get; set; }
         public string Login       { get; set; }
+		public bool AccountAktiv => !string.IsNullOrWhiteSpace(Login);
+		public bool DarfAntragsverfahrenBearbeiten => flm != null && HatRecht(flm, Berechtigung.ANTRAEGE_BEARBEITEN);
         public string Label       { get; set; }
         public bool   Note18      { get; set; }
         public bool   NoteStatus  { get; set; }

@@ -68,6 +68,10 @@ namespace flInterface
 		DateTime? LastLogin
 		{get;set;}
 
+		/// <summary>Die Person hat ein Login.</summary>
+		bool AccountAktiv { get; }
+		/// <summary>Die Person darf Anträge (Vorgänge) bearbeiten.</summary>
+		bool DarfAntragsverfahrenBearbeiten { get; }
 		IUnterkunftPerson[] GetUnterkuenfte(IFlueMa fm);
 		IFluechtling[] GetFluechtlinge(IFlueMa fm);
 		ITraeger[] GetTraeger(IFlueMa fm);

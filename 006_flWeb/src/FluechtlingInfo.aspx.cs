@@ -3,11 +3,9 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using FL_DatabaseNG;
+using flDatabase;
 using flInterface;
 using Utils;
-using Utils2;
-using Utils3;
 
 namespace flWeb {
 	/// <summary>

@@ -4,11 +4,9 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using FL_DatabaseNG;
+using flDatabase;
 using flInterface;
 using Utils;
-using Utils3;
-using Utils2;
 
 namespace flWeb {
   /// <summary>

@@ -3,7 +3,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using FL_DatabaseNG;
+using flDatabase;
 using flInterface;
 using Utils;
 

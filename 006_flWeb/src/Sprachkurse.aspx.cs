@@ -4,9 +4,8 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using FL_DatabaseNG;
+using flDatabase;
 using flInterface;
-using Utils3;
 using Utils;
 
 namespace flWeb {
