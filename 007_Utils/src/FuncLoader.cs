@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
 
 namespace Utils
@@ -17,9 +18,13 @@ namespace Utils
 		[DllImport("libdl.so.2")]
 		private static extern IntPtr dlsym(IntPtr handle, string name);
 
+		/// <summary>Lädt die Bibliothek über den Suchpfad des Systems, sonst aus dem Verzeichnis dieser Assembly.</summary>
 		public static IntPtr LoadLibrary(string libName)
 		{
-			return dlopen(libName, RTLD_NOW | RTLD_GLOBAL);
+			IntPtr h = dlopen(libName, RTLD_NOW | RTLD_GLOBAL);
+			if (h == IntPtr.Zero && !Path.IsPathRooted(libName))
+				h = dlopen(Path.Combine(Path.GetDirectoryName(typeof(FuncLoader).Assembly.Location), libName), RTLD_NOW | RTLD_GLOBAL);
+			return h;
 		}
 
 		public static IntPtr GetProcAddress(IntPtr library, string function)
