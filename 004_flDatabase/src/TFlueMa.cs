@@ -126,6 +126,8 @@ namespace flDatabase {
 			UserID = uid;
 			this.OnePass = OnePass;
 			UseDokMan = !string.IsNullOrWhiteSpace(GetEnv(EnvVal.DOKMAN));
+			if (UseDokMan && DMClient.GlobalClient == null)
+				DMClient.GlobalClient = new DMClient(GetEnv(EnvVal.DokMan_Host), GetEnvInt(EnvVal.DokMan_Port, 50051), GetEnv(EnvVal.DokMan_ConInfo), Cfg.DokManToken);
 			ÄnderungenProtokollieren = true; // Default
 			IPerson eig = EigenePersonendaten();
 			InternerAnwender = eig?.HatRecht(this, Berechtigung.Intern) == true;
