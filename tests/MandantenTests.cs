@@ -15,6 +15,7 @@ namespace Tests
 			Cfg.ServerName = Firebird.Server;
 			Cfg.AnwendungName = "Aeneas";
 			Cfg.DefFile = new[] { "CREATE TABLE Notizen (id INTEGER NOT NULL PRIMARY KEY, Text VARCHAR(50))" };
+			Cfg.DatenbankVersion = null;
 			InitHelper.SysDBAPassword = Firebird.SysdbaPasswort();
 			var mv = InitHelper.ServerInitialisieren();
 			string k = "Test" + DateTime.Now.Ticks % 1000000;

@@ -1404,7 +1404,7 @@ namespace DBTools
     {
       if (mdt == null)
       {
-        mdt = Mandantenverwaltung.GetMandantenverwaltung();
+        mdt = Mandantenverwaltung.GetMandantenverwaltung(aServer);
         // The quit handler is registered once, together with the first Mandantenverwaltung.
         Tools.quitDelegate += new Utils.ProcDelegate(() => 
         {

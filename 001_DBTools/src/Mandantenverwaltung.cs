@@ -51,10 +51,10 @@ namespace DBTools {
 
         /// <summary>
         /// Ohne Servernamen die Einzelplatzverwaltung, sonst die Verwaltung über die Hauptdatenbank
-        /// des Servers Cfg.ServerName.
+        /// des Servers (aServer, sonst Cfg.ServerName).
         /// </summary>
-        public static Mandantenverwaltung GetMandantenverwaltung() {
-            if (string.IsNullOrWhiteSpace(Cfg.ServerName))
+        public static Mandantenverwaltung GetMandantenverwaltung(string aServer = null) {
+            if (string.IsNullOrWhiteSpace(aServer ?? Cfg.ServerName))
                 return new MandantenverwaltungEinzelMandant();
             return new MandantenverwaltungMehrereMandanten();
         }

@@ -38,7 +38,7 @@ namespace flDatabase
 		}
 
 		public override string GetLoadFields() {
-			return "id,Titel,Anmerkungen,Antwort,Fluechtling,Unterkunft,Betreuer,Bearbeiter,Gespraech,Erstellt,Bearbeitet,Wiedervorlage,Archiviert,Privat,InBearbeitung";
+			return "id,Titel,AnmerkungenText,AntwortText,Fluechtling,Unterkunft,Betreuer,Bearbeiter,Gespraech,Erstellt,Bearbeitet,Wiedervorlage,Archiviert,Privat,InBearbeitung";
 		}
 
 		public override void Load(IFlueMa fm, PreparedStatement ps) {
@@ -49,8 +49,8 @@ namespace flDatabase
 				int idx = 0;
 				id = ps.GetValInt(idx++);
 				Titel = Read("Titel", ps.GetValString(idx++));
-				Anmerkungen = Read("Anmerkungen", ps.GetValString(idx++));
-				Antwort = Read("Antwort", ps.GetValString(idx++));
+				Anmerkungen = Read("AnmerkungenText", fm.GetBLOB(ps.GetValString(idx++), true));
+				Antwort = Read("AntwortText", fm.GetBLOB(ps.GetValString(idx++), true));
 				fl = Read("Fluechtling", ps.GetValInt(idx++), true);
 				uk = Read("Unterkunft", ps.GetValInt(idx++), true);
 				bt = Read("Betreuer", ps.GetValInt(idx++), true);
@@ -82,8 +82,8 @@ namespace flDatabase
 				if (!Erstellt.HasValue) Erstellt = DateTime.Now;
 				BeginUpdate(fm);
 				Update("Titel", Titel);
-				Update("Anmerkungen", Anmerkungen);
-				Update("Antwort", Antwort);
+				Update("AnmerkungenText", Anmerkungen, true);
+				Update("AntwortText", Antwort, true);
 				Update("Fluechtling", Fluechtling);
 				Update("Unterkunft", Unterkunft);
 				Update("Betreuer", Betreuer);

@@ -849,17 +849,18 @@ static char *feld_type(Conn *c, const char *t, const char *f) {
     return r ? r : strdup("");
 }
 
-/* short object names (Firebird 3: at most 31 characters) */
-static void short_name(char *out, const char *prefix, const char *table) {
+/* object names prefix+table+suffix (Firebird 3: at most 31 characters; a long table name is
+   shortened and marked with a hash, prefix and suffix stay) */
+static void short_name(char *out, const char *prefix, const char *table, const char *suffix) {
     char t[128];
-    snprintf(t, sizeof t, "%s%s", prefix, table);
+    snprintf(t, sizeof t, "%s%s%s", prefix, table, suffix);
     if (strlen(t) <= 31) { strcpy(out, t); return; }
     unsigned h = 5381;
     for (const char *p = table; *p; p++) h = h * 33 + (unsigned char)*p;
-    snprintf(out, 32, "%.22s_%08X", t, h);
+    snprintf(out, 32, "%s%.*s_%06X%s", prefix, (int)(31 - 8 - strlen(prefix) - strlen(suffix)), table, h & 0xFFFFFF, suffix);
 }
 
-/* id trigger (and generator) for every table with an ID column that has none */
+/* id trigger T_<table>_ID (and generator G_<table>_ID) for every table with an ID column that has none */
 static int create_id_trigger(Conn *c) {
     ISC_STATUS st[20];
     Stmt s = {0};
@@ -879,8 +880,8 @@ static int create_id_trigger(Conn *c) {
     int ok = 1;
     for (int i = 0; i < n && ok; i++) {
         char trg[40], gen[40], sql[1024];
-        short_name(trg, "TI_", tabs[i]);
-        short_name(gen, "GI_", tabs[i]);
+        short_name(trg, "T_", tabs[i], "_ID");
+        short_name(gen, "G_", tabs[i], "_ID");
         if (!meta_count(c, "SELECT COUNT(*) FROM RDB$TRIGGERS WHERE RDB$TRIGGER_NAME=?", trg, NULL)) {
             if (!meta_count(c, "SELECT COUNT(*) FROM RDB$GENERATORS WHERE RDB$GENERATOR_NAME=?", gen, NULL)) {
                 snprintf(sql, sizeof sql, "CREATE GENERATOR %s", gen);
@@ -1093,6 +1094,13 @@ static void FB_PopTrans(void *p, MonoBoolean commit) {
     c->sp_depth--;
     c->explicit_tx = c->sp_saved[c->sp_depth];
     autocommit(c);
+}
+
+/* replication (REP$ tables and triggers) is not part of this replacement; DatabaseUpdateHelper
+   reaches this only for a database that already carries replication triggers */
+static void FB_ReplikationsTrigger(void *p) {
+    NEEDCONN(CONN(p));
+    raise_msg("Replikation wird nicht unterstützt");
 }
 
 static void FB_SetSmartCommit(void *p, MonoBoolean sc) { NEEDCONN(p); CONN(p)->smart = sc; }
@@ -1820,7 +1828,7 @@ EXPORT void DB_RegisterCalls(void) {
     REG("Datenbank", FB_SetSmartCommit); REG("Datenbank", FB_GetSmartCommit); REG("Datenbank", FB_GetAutoCommit);
     REG("Datenbank", FB_DoSmartCommit); REG("Datenbank", FB_FeldType); REG("Datenbank", FB_PatchFB5);
     REG("Datenbank", FB_GibtFeld); REG("Datenbank", FB_GibtTabelle); REG("Datenbank", FB_IstView);
-    REG("Datenbank", FB_CurrentConnection);
+    REG("Datenbank", FB_CurrentConnection); REG("Datenbank", FB_ReplikationsTrigger);
 
     REG("PreparedStatement", PS_Create); REG("PreparedStatement", PS_Close); REG("PreparedStatement", PS_Prepare);
     REG("PreparedStatement", PS_SetParamString); REG("PreparedStatement", PS_SetParamBytes); REG("PreparedStatement", PS_SetParamInt);
