@@ -1,10 +1,11 @@
 #!/bin/bash
-# Installs what is missing, builds the stand-ins and the solution, starts Firebird and runs all tests.
+# Installs what is missing, builds, starts Firebird and the web portal (scripts/web.sh) and runs all
+# tests; the portal is stopped afterwards.
 set -euo pipefail
 cd "$(dirname "$0")/.."
-bash scripts/install.sh
-bash scripts/stubs.sh
-bash scripts/firebird.sh
 export AeneasServer="${AeneasServer:-localhost}"
-dotnet build Aeneas.sln
-dotnet test Aeneas.sln --no-build
+bash scripts/web.sh
+rc=0
+dotnet test Aeneas.sln --no-build || rc=$?
+bash scripts/web.sh stop
+exit $rc

@@ -1,0 +1,1 @@
+<%@ Application Inherits="flWeb.Global" Language="C#" %>
