@@ -2535,7 +2535,7 @@ namespace flDatabase {
 					switch (cmd) {
 					case DruckBefehl.Vorgänge: return Ausdrucke.Vorgaenge(d, this, (IAntrag[])opt[0]);
 					case DruckBefehl.Belegung: return Ausdrucke.Belegung(d, this, Tools.GetInt(opt[0]), (IUnterkunft[])opt[1]);
-					case DruckBefehl.BelegungKompakt: return Ausdrucke.BelegungKompakt(d, this, Tools.GetInt(opt[0]), (IUnterkunft[])opt[0], Tools.GetBool(opt[1]), Tools.GetBool(opt[2]), Tools.GetDate(opt[3]));
+					case DruckBefehl.BelegungKompakt: return Ausdrucke.BelegungKompakt(d, this, Tools.GetInt(opt[0]), (IUnterkunft[])opt[1], Tools.GetBool(opt[2]), Tools.GetBool(opt[3]), Tools.GetDate(opt[4]));
 					case DruckBefehl.Belegungsliste:
 						return Ausdrucke.Belegungsliste(d, this, form,
 								(IUnterkunft[])opt[0], (bool)opt[1], (DateTime)opt[2],

@@ -116,16 +116,18 @@ namespace Utils
 	public class Counter<T> : IEnumerable<KeyValuePair<T, int>>
 	{
 		private readonly Dictionary<T, int> dict = new Dictionary<T, int>();
+		/// <summary>Der Zähler des Schlüssels null (etwa: Raum ohne Wohneinheit)</summary>
+		private int? ohneSchluessel;
 
 		public int this[T key]
 		{
-			get => key != null && dict.TryGetValue(key, out int v) ? v : 0;
-			set => dict[key] = value;
+			get => key == null ? ohneSchluessel ?? 0 : dict.TryGetValue(key, out int v) ? v : 0;
+			set { if (key == null) ohneSchluessel = value; else dict[key] = value; }
 		}
 
-		public int Count => dict.Count;
+		public int Count => dict.Count + (ohneSchluessel.HasValue ? 1 : 0);
 
-		public T[] Keys() => dict.Keys.ToArray();
+		public T[] Keys() => this.Select(kv => kv.Key).ToArray();
 
 		public T[] GetKeys() => Keys();
 
@@ -133,9 +135,14 @@ namespace Utils
 
 		public int Add(T key, int anzahl = 1) => this[key] = this[key] + anzahl;
 
-		public void Clear() => dict.Clear();
+		public void Clear()
+		{
+			dict.Clear();
+			ohneSchluessel = null;
+		}
 
-		public IEnumerator<KeyValuePair<T, int>> GetEnumerator() => dict.GetEnumerator();
+		public IEnumerator<KeyValuePair<T, int>> GetEnumerator() =>
+			(ohneSchluessel.HasValue ? dict.Append(new KeyValuePair<T, int>(default, ohneSchluessel.Value)) : dict).GetEnumerator();
 
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	}
