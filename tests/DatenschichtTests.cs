@@ -230,5 +230,177 @@ namespace Tests
 			fm.ReloadDatenSpalten();
 			Assert.Equal(sp.id, fm.GetDatenSpalte(DynBereiche.Fluechtling, sp.Titel).id);
 		}
+
+		[Fact]
+		public void DokumenteInDerDatenbankUndBlobs()
+		{
+			var fm = (TFlueMa)Mandant.Admin();
+			fm.SetEnv(EnvVal.DOKMAN, "");
+			var fm2 = (TFlueMa)Mandant.Admin();
+			var f = Flüchtling(fm2, Eindeutig("Dok"), "X");
+			var ohne = Flüchtling(fm2, Eindeutig("Dok"), "Y");
+			foreach (var titel in new[] { "Pass", "Bescheid" })
+				Neu<IDokument>(fm2, d => { d.Fluechtling = f; d.Titel = titel; d.Datum = DateTime.Today; d.DateiName = titel + ".pdf"; d.Daten = new byte[] { 37, 80, 68, 70, (byte)titel.Length }; });
+			var docs = fm2.GetDokumente(new IDokumentEigentümer[] { f }, null, null, null, null, null);
+			Assert.Equal(new[] { "Bescheid", "Pass" }, docs.Select(d => d.Titel).OrderBy(t => t));
+			Assert.Equal(new byte[] { 37, 80, 68, 70, 4 }, docs.Single(d => d.Titel == "Pass").LoadDaten(fm2));
+			Assert.True(fm2.HatDokumente(f));
+			Assert.False(fm2.HatDokumente(ohne));
+			fm2.GetDB();
+			try
+			{
+				var text = fm2.PutBlob("Ein längerer Text äöü " + new string('x', 5000), true);
+				Assert.Equal("Ein längerer Text äöü " + new string('x', 5000), fm2.GetBLOB(text, true));
+				var bytes = fm2.PutBlob(new byte[] { 0, 1, 2, 255 }, false);
+				Assert.Equal(new byte[] { 0, 1, 2, 255 }, fm2.GetBLOBBytes(bytes, false));
+			}
+			finally
+			{
+				fm2.ReleaseDB();
+			}
+		}
+
+		[Fact]
+		public void SollstellungenGebührenBescheideDebitorenFinanzenUndKassenExport()
+		{
+			var fm = (TFlueMa)Mandant.Admin();
+			string n = Eindeutig("Geld");
+			var go = Neu<IGebührenOrdnung>(fm, g => { g.Name = n; g.GültigAb = DateTime.Today.AddYears(5); });
+			Neu<IBescheidPosition>(fm, b => { b.GebOrdnung = go; b.Name = "Unterkunft"; b.Betrag = 210.5; b.Berechnung = BerechnungArt.JePerson; });
+			Neu<IBescheidPosition>(fm, b => { b.GebOrdnung = go; b.Name = "Nebenkosten"; b.Betrag = 40; });
+			Assert.Equal(go.id, fm.GetGebührenOrdnung(DateTime.Today.AddYears(6)).id);
+			Assert.Equal(new[] { "Nebenkosten", "Unterkunft" }, go.GetBescheidPositionen(fm).Select(b => b.Name).OrderBy(x => x));
+
+			var f = Flüchtling(fm, n, "Zahler");
+			f.DebitorKennung = "9" + nr;
+			f.DatenSpeichern(fm);
+			Assert.True(int.Parse(fm.GetDebitorKennung()) > int.Parse(f.DebitorKennung));
+			Neu<IDebitorenKennung>(fm, d => { d.Kennung = "DEB-" + n; });
+			Assert.Equal("DEB-" + n, fm.GetDebitorKennung(""));
+			Assert.DoesNotContain(fm.GetDebitorKennungen(), d => d.Kennung == "DEB-" + n);
+
+			var tag = new DateTime(2001, 2, 3).AddDays(nr % 300);
+			var soll = new[] { 100.0, 55.25 }.Select(b => Neu<ISollStellung>(fm, s => { s.Fluechtling = f; s.Datum = tag; s.Betrag = b; s.BuchungsText = n + " " + b; s.Von = tag; s.Bis = tag.AddDays(30); })).ToArray();
+			Assert.Equal(2, fm.GetSollstellungenAus(true, tag, tag).Length);
+			Assert.Equal(2, fm.GetSollstellungenFür(tag.AddDays(1), tag.AddDays(2), false).Count(s => s.Fluechtling.id == f.id));
+			foreach (var b in new[] { 12.0, -3.5 })
+				Neu<IFinanz>(fm, x => { x.Fluechtling = f; x.Datum = tag; x.Buchung = n; x.Betrag = b; });
+			Assert.Equal(8.5, fm.GetFinanzen(tag, tag).Where(x => x.Buchung == n).Sum(x => x.Betrag ?? 0));
+
+			Assert.NotEqual("", KassenExport.CheckModule("@Header\nint x = ;"));
+			var skript = "@Header\nos = new StreamWriter(dName);\n@Item\nos.WriteLine(soll.BuchungsText + \";\" + soll.Betrag);\nsoll.Uebergabe = \"exportiert\";\n@Footer\nos.WriteLine(\"Anzahl;\" + cnt);";
+			Assert.Equal("", KassenExport.CheckModule(skript));
+			var form = Neu<IFormular>(fm, x => { x.Name = n; x.Art = FormularArt.ExportVorlage; x.Original = skript; });
+			var datei = Path.GetTempFileName();
+			KassenExport.DoExport(fm, form, datei, false);
+			Assert.Contains(n + " 55.25;55.25", File.ReadAllText(datei).Replace(',', '.'));
+			Assert.Equal(2, fm.GetSollstellungenAus(true, tag, tag).Length);
+			KassenExport.DoExport(fm, form, datei, true);
+			Assert.Empty(fm.GetSollstellungenAus(true, tag, tag));
+			Assert.Equal("exportiert", fm.GetSollstellungenAus(false, tag, tag)[0].Uebergabe);
+		}
+
+		[Fact]
+		public void MailvorlageMitBerechnetenPlatzhalternUndÜbersetzungsfehler()
+		{
+			var fm = (TFlueMa)Mandant.Admin();
+			string n = Eindeutig("Vorlage");
+			Assert.NotEqual("", fm.CompileCode("int x = ;"));
+			Neu<IFormular>(fm, x => { x.Name = n; x.Art = FormularArt.Email; x.Original = "Betreff <Anlass>\nHallo, heute ist <Anlass>."; x.cOriginal = "Set(\"Anlass\", \"Tag \" + (40 + 2));"; });
+			var mv = (MandantenverwaltungMehrereMandanten)Cfg.mdt;
+			mv.SetEnv("IsMailHost", Utils.Tools.Date2Str(DateTime.Today));
+			fm.SendMailTemplate(null, new[] { n + "@example.org" }, n, null, new Utils.SDict<string, object>());
+			var id = mv.MainDB.DoSQL(0, "SELECT m.id FROM MailOut m INNER JOIN MailEmpfaenger e ON e.Mail=m.id WHERE e.Empfaenger={SQ}", n + "@example.org");
+			Assert.Equal("Betreff Tag 42", mv.MainDB.DoSQL("", "SELECT Betreff FROM MailOut WHERE id={I}", id));
+			Assert.Contains("Hallo, heute ist Tag 42.", mv.MainDB.GetBLOB(mv.MainDB.DoSQL("", "SELECT Body FROM MailOut WHERE id={I}", id), true));
+		}
+
+		[Fact]
+		public void CodePaketePrüfenUndAusführen()
+		{
+			var fm = (TFlueMa)Mandant.Admin();
+			var f = Flüchtling(fm, Eindeutig("Code"), "Z");
+			Assert.Contains("Fehler", fm.CheckPackage("@Kaputt\nint x = ;"));
+			var paket = fm.InitPackage("@Merken\nVars[\"name\"] = curFl.Name + \"!\";\n@Zweimal\nRunCode(\"Merken\");\nFlags.Add(\"zweimal\");");
+			Assert.Equal("", paket.GetErrors());
+			Assert.True(paket.HatJob("Zweimal"));
+			paket.RunJob(fm, "Zweimal", f);
+			Assert.Equal(f.Name + "!", DBTools.ScriptBaseClass.Vars["name"]);
+			Assert.True(DBTools.ScriptBaseClass.Flags.Contains("zweimal"));
+		}
+
+		[Fact]
+		public void MaterialUndCheckliste()
+		{
+			var fm = (TFlueMa)Mandant.Admin();
+			string n = Eindeutig("Mat");
+			var art = Neu<IMaterialArt>(fm, a => { a.Name = n; a.PrüfIntervall = 6; a.PrüfArt = "Sicht"; });
+			var lager = Neu<IMaterialLager>(fm, l => { l.Name = n + " Lager"; });
+			var f = Flüchtling(fm, n, "Empfänger");
+			var ex = new[] { "A", "B" }.Select(k => Neu<IMaterialExemplar>(fm, e => { e.Art = art; e.Kennung = n + k; e.Pruefung = DateTime.Today.AddMonths(-7); })).ToArray();
+			foreach (var e in ex) Neu<IMaterialZuordnung>(fm, z => { z.Exemplar = e; z.Lager = lager; z.Anfang = DateTime.Today.AddDays(-10); });
+			var alt = fm.GetZuordnung(ex[1]);
+			alt.Ende = DateTime.Today;
+			alt.DatenSpeichern(fm);
+			Neu<IMaterialZuordnung>(fm, z => { z.Exemplar = ex[1]; z.Fluechtling = f; z.Anfang = DateTime.Today; });
+			Assert.Equal(ex[0].id, fm.GetExemplare(art, lager).Single().id);
+			Assert.Equal(f.id, fm.GetZuordnung(ex[1]).Fluechtling.id);
+			Assert.Equal(2, fm.GetZuordnungen(ex[1]).Length);
+			Assert.Single(fm.GetZuordnungen(f, true));
+			Assert.True(fm.GetItem<IMaterialExemplar>(ex[0].id).PrüfungFällig);
+
+			var liste = Neu<ICheckListe>(fm, c => { c.Name = n; c.Eintragungen = "Ausweis kopiert\nHausordnung erklärt"; });
+			var inst = Neu<ICheckListInstanz>(fm, i => { i.Fluechtling = f; i.Name = n; i.Erstellung = DateTime.Today; i.Ersteller = fm.EigenePersonendaten(); });
+			liste.BuildInstanz(fm, inst);
+			Assert.Equal(new[] { "Ausweis kopiert", "Hausordnung erklärt" }, inst.GetItems(fm).Select(i => i.Titel));
+			Assert.Equal(inst.id, fm.GetChecklistInstanzen(false, null, null, f).Single().id);
+		}
+
+		[Fact]
+		public void VerträgeZählerKrankenscheineArbeitAdressenWidersprücheGesprächeDruckUndVersandaufträge()
+		{
+			var fm = (TFlueMa)Mandant.Admin();
+			string n = Eindeutig("Akte");
+			var u = Neu<IUnterkunft>(fm, x => { x.Name = n; });
+			var f = Flüchtling(fm, n, "Akte");
+			var partner = Neu<IAdresse>(fm, a => { a.Kategorie = "Vermieter" + n; a.Firma = n + " GmbH"; a.Name = "Meier"; });
+			Neu<IAdresse>(fm, a => { a.Kategorie = "Vermieter" + n; a.Name = "Schulz"; });
+			Assert.Equal(2, fm.GetAdressen("Vermieter" + n).Length);
+			Assert.Equal(partner.id, fm.GetAdresse(n + " GmbH", "Meier", null).id);
+			foreach (var (von, betrag) in new[] { (-400, 900.0), (-30, 950.0) })
+				Neu<IUnterkunftVertrag>(fm, v => { v.Unterkunft = u; v.Partner = partner; v.Von = DateTime.Today.AddDays(von); v.Betrag = betrag; v.Intervall = VertragIntervall.monatlich; });
+			Assert.Equal(new double?[] { 900.0, 950.0 }, u.GetVerträge(fm).Select(v => v.Betrag).OrderBy(b => b));
+			Neu<IUnterkunftBetriebskosten>(fm, b => { b.Unterkunft = u; b.Art = "Strom"; b.Betrag = 80; b.Von = DateTime.Today.AddMonths(-1); });
+			Neu<IUnterkunftBetriebskosten>(fm, b => { b.Unterkunft = u; b.Art = "Wasser"; b.Betrag = 30; b.Von = DateTime.Today.AddMonths(-1); });
+			Assert.Equal(110, u.GetBetriebskosten(fm).Sum(b => b.Betrag));
+			Neu<IUnterkunftHaftungsFall>(fm, h => { h.Unterkunft = u; h.Titel = "Schaden"; h.Datum = DateTime.Today; });
+			Assert.Contains(fm.GetHaftungsfaelle(DateTime.Today, DateTime.Today), h => h.Unterkunft.id == u.id);
+			var zähler = Neu<IUnterkunftZähler>(fm, z => { z.Unterkunft = u; z.Art = "Gas"; z.Nummer = n; });
+			Neu<IZählerStand>(fm, s => { s.Zaehler = zähler; s.Datum = DateTime.Today.AddDays(-10); s.Stand = 100; });
+			Neu<IZählerStand>(fm, s => { s.Zaehler = zähler; s.Datum = DateTime.Today; s.Stand = 130.5; });
+			Assert.Equal(130.5, zähler.GetZählerStand(fm).Stand);
+			Assert.Equal(30.5, fm.GetItem<IUnterkunftZähler>(zähler.id).GetZählerStände(fm).Max(s => s.Differenz ?? 0));
+
+			Neu<IKrankenschein>(fm, k => { k.Fluechtling = f; k.Datum = DateTime.Today; k.Kategorie = "Arzt"; k.Typ = 1; });
+			Neu<IKrankenschein>(fm, k => { k.Fluechtling = f; k.Datum = DateTime.Today; k.Kategorie = "Zahnarzt"; k.Typ = 1; });
+			Assert.Equal(2, fm.GetKrankenscheine(null).Count(k => k.Fluechtling.id == f.id));
+			Neu<IArbeit>(fm, a => { a.Fluechtling = f; a.Art = "Küche"; a.DatumVon = DateTime.Today.AddDays(-5); });
+			Neu<IArbeit>(fm, a => { a.Fluechtling = f; a.Art = "Garten"; a.DatumVon = DateTime.Today.AddDays(-9); a.DatumBis = DateTime.Today.AddDays(-1); });
+			Assert.Equal(new[] { "Küche" }, fm.GetArbeit(DateTime.Today).Where(a => a.Fluechtling.id == f.id).Select(a => a.Art));
+			Neu<IWiderspruch>(fm, w => { w.Fluechtling = f; w.Datum = DateTime.Today; w.Kategorie = "Bescheid"; });
+			Assert.Contains(fm.GetWidersprüche(), w => w.Fluechtling.id == f.id);
+			Neu<IGespraech>(fm, g => { g.Titel = n; g.Kategorie = "Beratung" + n; g.Erstellt = DateTime.Today; g.Verfasser = fm.EigenePersonendaten(); g.Fluechtlinge = new[] { f }; });
+			Assert.Equal(f.id, fm.GetGespraeche("Beratung" + n, null, null, null, null).Single().Fluechtlinge.Single().id);
+
+			var job = fm.NewItem<IDruckJob>();
+			job.Titel = n;
+			job.Person = fm.EigenePersonendaten();
+			job.AddPlatzhalter("Name", "Wert mit = Zeichen");
+			job.DatenSpeichern(fm);
+			var gelesen = ((TFlueMa)Mandant.Admin()).GetAll<IDruckJob>("id=?", "", job.id).Single();
+			Assert.Equal("Wert mit = Zeichen", gelesen.DruckParameter.Single(p => p.Name == "Name").Wert);
+			var auftrag = Neu<IVersandAuftrag>(fm, v => { v.Titel = n; v.Person = fm.EigenePersonendaten(); v.WochenTag = (int)DateTime.Today.DayOfWeek; v.Empfaenger = "a@example.org"; });
+			Assert.True(fm.GetVersandAuftraege().Single(v => v.id == auftrag.id).MatchDate(DateTime.Today));
+		}
 	}
 }
