@@ -247,6 +247,19 @@ typedef struct Conn {
 static __thread char errbuf[2048];
 static __thread char terr[2048];
 
+/* keeps Firebird's last message (and the statement, if given) in errbuf, before cleanup can
+   overwrite terr */
+static void fb_fehler(const char *sql) {
+    if (sql) snprintf(errbuf, sizeof errbuf, "%s\n%s", terr, sql);
+    else snprintf(errbuf, sizeof errbuf, "%s", terr);
+}
+
+/* raises Firebird's last message */
+__attribute__((noreturn)) static void raise_fb(void) {
+    fb_fehler(NULL);
+    raise_msg(errbuf);
+}
+
 /* Firebird's message of a failed call into terr; returns 1 if the status holds an error */
 static int fb_failed(ISC_STATUS *st) {
     if (st[0] == 1 && st[1]) {
@@ -960,7 +973,7 @@ static void FB_Execute(void *p, MonoString *sql) {
     char *q = mstr(sql);
     Stmt s = {0};
     int ok = run_sql(&s, c, q, 0);
-    if (!ok) snprintf(errbuf, sizeof errbuf, "%s\n%s", terr, q);
+    if (!ok) fb_fehler(q);
     stmt_free(&s);
     log_add("Execute: %s", q);
     mfree(q);
@@ -978,7 +991,7 @@ static int query_rows(Conn *c, MonoString *sql, RowFn f, void *ctx, int maxrows)
         while ((maxrows < 0 || rows < maxrows) && (r = stmt_fetch(&s)) == 1) f(&s, ctx, rows++);
         if (r < 0) ok = 0;
     }
-    if (!ok) snprintf(errbuf, sizeof errbuf, "%s\n%s", terr, q);
+    if (!ok) fb_fehler(q);
     stmt_free(&s);
     mfree(q);
     if (!ok) raise_msg(errbuf);
@@ -1052,7 +1065,7 @@ static void tr_call(Conn *c, int commit, int keep) {
     if (commit) { if (keep) isc_commit_retaining(st, &c->tr); else isc_commit_transaction(st, &c->tr); }
     else { if (keep) isc_rollback_retaining(st, &c->tr); else isc_rollback_transaction(st, &c->tr); }
     int failed = fb_failed(st);
-    if (failed) snprintf(errbuf, sizeof errbuf, "%s", terr);
+    if (failed) fb_fehler(NULL);
     if (!keep) {
         c->explicit_tx = 0;
         c->sp_depth = 0;
@@ -1070,7 +1083,7 @@ static void sp_exec(Conn *c, const char *fmt, int n) {
     snprintf(sql, sizeof sql, fmt, n);
     Stmt s = {0};
     int ok = run_sql(&s, c, sql, 0);
-    if (!ok) snprintf(errbuf, sizeof errbuf, "%s", terr);
+    if (!ok) fb_fehler(NULL);
     stmt_free(&s);
     if (!ok) raise_msg(errbuf);
 }
@@ -1115,10 +1128,7 @@ static MonoString *FB_bPutBLOB_s(void *p, MonoArray *buf, MonoBoolean compress) 
     NEEDCONN(c);
     ISC_QUAD q;
     int len = buf ? (int)mono_array_length(buf) : 0;
-    if (!blob_write(c, len ? mono_array_addr_with_size(buf, 1, 0) : "", len, compress, &q)) {
-        snprintf(errbuf, sizeof errbuf, "%s", terr);
-        raise_msg(errbuf);
-    }
+    if (!blob_write(c, len ? mono_array_addr_with_size(buf, 1, 0) : "", len, compress, &q)) raise_fb();
     char id[40];
     blob_id_text(&q, id);
     return newstr(id);
@@ -1134,10 +1144,7 @@ static MonoArray *FB_bGetBLOBBytes(void *p, MonoString *bid, MonoBoolean compres
     int ok = blob_id_parse(id, &q);
     mfree(id);
     if (!ok) return newbytes("ungueltige BLOB-Id 000", 22);
-    if (!blob_read(c, &q, compress, &data, &len)) {
-        snprintf(errbuf, sizeof errbuf, "%s", terr);
-        raise_msg(errbuf);
-    }
+    if (!blob_read(c, &q, compress, &data, &len)) raise_fb();
     MonoArray *r = newbytes(data, (int)len);
     free(data);
     return r;
@@ -1163,7 +1170,7 @@ static MonoString *FB_bSave(void *p, MonoBoolean compress) {
     Conn *c = CONN(p);
     NEEDCONN(c);
     ISC_QUAD q;
-    if (!blob_write(c, c->buf ? (void *)c->buf : (void *)"", c->buflen, compress, &q)) { snprintf(errbuf, sizeof errbuf, "%s", terr); raise_msg(errbuf); }
+    if (!blob_write(c, c->buf ? (void *)c->buf : (void *)"", c->buflen, compress, &q)) raise_fb();
     char id[40];
     blob_id_text(&q, id);
     return newstr(id);
@@ -1242,7 +1249,7 @@ static void PS_Prepare(void *p, MonoString *sql, MonoBoolean hat) {
     if (!s->c) raise_msg("Keine Datenbankverbindung");
     char *q = mstr(sql);
     int ok = stmt_prepare(s, s->c, q);
-    if (!ok) snprintf(errbuf, sizeof errbuf, "%s\n%s", terr, q);
+    if (!ok) fb_fehler(q);
     mfree(q);
     if (!ok) raise_msg(errbuf);
 }
@@ -1272,7 +1279,7 @@ static void PS_SetParamNull(void *p, int n) { var_clear(param(STMT(p), n)); }
 
 static void ps_exec(Stmt *s) {
     if (!s->h) raise_msg("Anweisung ist nicht vorbereitet");
-    if (!stmt_exec(s)) { snprintf(errbuf, sizeof errbuf, "%s", terr); raise_msg(errbuf); }
+    if (!stmt_exec(s)) raise_fb();
 }
 
 static void PS_Execute(void *p) { ps_exec(STMT(p)); }
@@ -1298,7 +1305,7 @@ static int PS_ExecuteCount(void *p) {
 static int ps_first(Stmt *s, Var *v) {
     ps_exec(s);
     int r = stmt_fetch(s);
-    if (r < 0) { snprintf(errbuf, sizeof errbuf, "%s", terr); raise_msg(errbuf); }
+    if (r < 0) raise_fb();
     if (r == 1) col_value(s, 0, v);
     stmt_close_cursor(s);
     return r;
@@ -1322,7 +1329,7 @@ static int ps_rows(Stmt *s, RowFn f, void *ctx, int max) {
     slots_alloc(0);
     while ((max < 0 || rows < max) && (r = stmt_fetch(s)) == 1) f(s, ctx, rows++);
     stmt_close_cursor(s);
-    if (r < 0) { snprintf(errbuf, sizeof errbuf, "%s", terr); raise_msg(errbuf); }
+    if (r < 0) raise_fb();
     return rows;
 }
 
@@ -1333,7 +1340,7 @@ static void PS_mDoSQL(void *p, int *rows, int *cols) { int n = 0; *rows = ps_row
 static int PS_Fetch(void *p) {
     Stmt *s = STMT(p);
     int r = stmt_fetch(s);
-    if (r < 0) { snprintf(errbuf, sizeof errbuf, "%s", terr); raise_msg(errbuf); }
+    if (r < 0) raise_fb();
     return r == 1;
 }
 
@@ -1451,7 +1458,7 @@ static void *FB_OpenRecordset_(void *p, MonoString *sql, MonoBoolean lazy, int p
         }
         if (f < 0) ok = 0;
     }
-    if (!ok) snprintf(errbuf, sizeof errbuf, "%s\n%s", terr, q);
+    if (!ok) fb_fehler(q);
     stmt_free(&s);
     mfree(q);
     if (!ok) { free(r->cols); for (int i = 0; i < r->nrows; i++) free(r->rows[i]); free(r->rows); free(r); raise_msg(errbuf); }
@@ -1634,7 +1641,7 @@ static int RS_Update(void *p) {
         Stmt s = {0};
         int ok = run_sql(&s, r->c, sql, np);
         if (ok && r->editnew && r->idcol >= 0 && stmt_fetch(&s) == 1) col_value(&s, 0, &r->edit[r->idcol]);
-        if (!ok) snprintf(errbuf, sizeof errbuf, "%s\n%s", terr, sql);
+        if (!ok) fb_fehler(sql);
         stmt_free(&s);
         free(sql);
         if (!ok) raise_msg(errbuf);
@@ -1660,7 +1667,7 @@ static void RS_Delete(void *p) {
         var_copy(slot(0), &r->rows[r->pos][r->idcol]);
         Stmt s = {0};
         int ok = run_sql(&s, r->c, sql, 1);
-        if (!ok) snprintf(errbuf, sizeof errbuf, "%s", terr);
+        if (!ok) fb_fehler(NULL);
         stmt_free(&s);
         if (!ok) raise_msg(errbuf);
     }
@@ -1687,7 +1694,7 @@ static void RS_Resync(void *p) {
             if (c >= 0) col_value(&s, i, &r->rows[r->pos][c]);
         }
     }
-    if (!ok) snprintf(errbuf, sizeof errbuf, "%s", terr);
+    if (!ok) fb_fehler(NULL);
     stmt_free(&s);
     if (!ok) raise_msg(errbuf);
 }
