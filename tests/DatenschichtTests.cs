@@ -5,6 +5,7 @@ using DBTools;
 using flDatabase;
 using flInterface;
 using Xunit;
+using static Tests.Daten;
 
 namespace Tests
 {
@@ -12,17 +13,6 @@ namespace Tests
 	public class DatenschichtTests
 	{
 		public DatenschichtTests() => Firebird.Bereit();
-
-		static int nr = (int)(DateTime.Now.Ticks / 10000000 % 100000) * 100;
-		static string Eindeutig(string s) => s + (++nr);
-
-		static T Neu<T>(IFlueMa fm, Action<T> setzen) where T : IDBObjekt
-		{
-			var o = fm.NewItem<T>();
-			setzen(o);
-			o.DatenSpeichern(fm);
-			return o;
-		}
 
 		static IFluechtling Flüchtling(IFlueMa fm, string name, string vorname, DateTime? geboren = null, string geschlecht = "m") =>
 			Neu<IFluechtling>(fm, f => { f.Name = name; f.Vorname = vorname; f.KennNummer = name + "-" + vorname; f.GeburtsDatum = geboren; f.Geschlecht = geschlecht; });
@@ -154,6 +144,7 @@ namespace Tests
 			{
 				Assert.Equal(1, fm.MaxRecht(Berechtigung.Extern, 2));
 				Assert.Equal(2, fm.MaxRecht(Berechtigung.AnzeigeFinanzen, 2));
+				Assert.True(Mandant.Admin().AdminAnwender);
 			}
 			finally
 			{
@@ -226,7 +217,7 @@ namespace Tests
 			Assert.Contains("Rot", fm.GetDynamikWerte(feld));
 			Assert.Contains(fm.GetFluechtlingeDF(feld), x => x.id == f.id);
 
-			var sp = fm.AddDatenSpalte(DynBereiche.Fluechtling, 900 + nr % 50, 1, Eindeutig("Spalte"), "Extra");
+			var sp = fm.AddDatenSpalte(DynBereiche.Fluechtling, 900 + Nummer() % 50, 1, Eindeutig("Spalte"), "Extra");
 			fm.ReloadDatenSpalten();
 			Assert.Equal(sp.id, fm.GetDatenSpalte(DynBereiche.Fluechtling, sp.Titel).id);
 		}
@@ -272,14 +263,14 @@ namespace Tests
 			Assert.Equal(new[] { "Nebenkosten", "Unterkunft" }, go.GetBescheidPositionen(fm).Select(b => b.Name).OrderBy(x => x));
 
 			var f = Flüchtling(fm, n, "Zahler");
-			f.DebitorKennung = "9" + nr;
+			f.DebitorKennung = Eindeutig("9");
 			f.DatenSpeichern(fm);
 			Assert.True(int.Parse(fm.GetDebitorKennung()) > int.Parse(f.DebitorKennung));
 			Neu<IDebitorenKennung>(fm, d => { d.Kennung = "DEB-" + n; });
 			Assert.Equal("DEB-" + n, fm.GetDebitorKennung(""));
 			Assert.DoesNotContain(fm.GetDebitorKennungen(), d => d.Kennung == "DEB-" + n);
 
-			var tag = new DateTime(2001, 2, 3).AddDays(nr % 300);
+			var tag = new DateTime(2001, 2, 3).AddDays(Nummer() % 300);
 			var soll = new[] { 100.0, 55.25 }.Select(b => Neu<ISollStellung>(fm, s => { s.Fluechtling = f; s.Datum = tag; s.Betrag = b; s.BuchungsText = n + " " + b; s.Von = tag; s.Bis = tag.AddDays(30); })).ToArray();
 			Assert.Equal(2, fm.GetSollstellungenAus(true, tag, tag).Length);
 			Assert.Equal(2, fm.GetSollstellungenFür(tag.AddDays(1), tag.AddDays(2), false).Count(s => s.Fluechtling.id == f.id));

@@ -105,5 +105,6 @@ CREATE FUNCTION strlen (s VARCHAR(8000)) RETURNS INTEGER AS BEGIN RETURN CHAR_LE
 CREATE FUNCTION strleft (s VARCHAR(8000), n INTEGER) RETURNS VARCHAR(8000) AS BEGIN RETURN LEFT(s, n); END
 CREATE PROCEDURE GetDummyRaum (pUnterkunft INTEGER) RETURNS (Raum INTEGER) AS BEGIN Raum = NULL; IF ((SELECT COUNT(*) FROM UnterkunftRaeume WHERE Unterkunft = :pUnterkunft) = 1) THEN SELECT id FROM UnterkunftRaeume WHERE Unterkunft = :pUnterkunft INTO :Raum; END
 CREATE TRIGGER Unterbringungen_Raum FOR Unterbringungen ACTIVE BEFORE INSERT OR UPDATE POSITION 10 AS BEGIN IF (NEW.Raum IS NULL AND NEW.Unterkunft IS NOT NULL) THEN EXECUTE PROCEDURE GetDummyRaum(NEW.Unterkunft) RETURNING_VALUES NEW.Raum; END
+UPDATE OR INSERT INTO Rollen (Name,Beschreibung) VALUES ('Globale Beschränkung','Globale Einschränkungen') MATCHING (Name)
 UPDATE OR INSERT INTO LizenzDaten (PrgName,InstallDate,LastStart) VALUES ('Aeneas',CURRENT_DATE,CURRENT_DATE) MATCHING (PrgName)
 UPDATE OR INSERT INTO TorbetroEnvironment (Name,Wert) VALUES ('SQL-REVISION','$Revision: 1.0 $') MATCHING (Name)
