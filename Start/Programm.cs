@@ -43,7 +43,7 @@ public static class Programm {
     }
 
     /// <summary>Das SYSDBA-Passwort, das Debian bei der Installation des Servers ablegt</summary>
-    static string SysdbaPasswort() {
+    public static string SysdbaPasswort() {
         const string datei = "/etc/firebird/3.0/SYSDBA.password";
         if (!File.Exists(datei)) return "";
         return Regex.Match(File.ReadAllText(datei), "ISC_PASSWORD=\"?([^\"\\n]*)").Groups[1].Value;

@@ -5,6 +5,7 @@ using DruckSystem;
 using flDatabase;
 using flInterface;
 using Xunit;
+using static Tests.Daten;
 
 namespace Tests
 {
@@ -26,31 +27,23 @@ namespace Tests
 		public static readonly IMaterialArt Matratze;
 		public static readonly ICheckListInstanz Checkliste;
 
-		static T Neu<T>(Action<T> setzen) where T : IDBObjekt
-		{
-			var o = fm.NewItem<T>();
-			setzen(o);
-			o.DatenSpeichern(fm);
-			return o;
-		}
-
 		static Berichtsdaten()
 		{
 			fm = (TFlueMa)Mandant.Admin();
 			Ich = fm.EigenePersonendaten();
-			Berg = Neu<IUnterkunft>(u => { u.Name = "Haus Berg"; u.Strasse = "Bergstraße 1"; u.PLZ = "34117"; u.Ort = "Kassel"; u.MietEnde = DateTime.Today.AddMonths(2); });
-			Tal = Neu<IUnterkunft>(u => { u.Name = "Haus Tal"; u.Strasse = "Talweg 9"; u.PLZ = "36037"; u.Ort = "Fulda"; });
-			var eg = Neu<IUnterkunftEtage>(e => { e.Unterkunft = Berg; e.Name = "Erdgeschoss"; });
-			var we = Neu<IUnterkunftWohnEinheit>(w => { w.Unterkunft = Berg; w.Name = "Wohnung A"; });
+			Berg = Neu<IUnterkunft>(fm, u => { u.Name = "Haus Berg"; u.Strasse = "Bergstraße 1"; u.PLZ = "34117"; u.Ort = "Kassel"; u.MietEnde = DateTime.Today.AddMonths(2); });
+			Tal = Neu<IUnterkunft>(fm, u => { u.Name = "Haus Tal"; u.Strasse = "Talweg 9"; u.PLZ = "36037"; u.Ort = "Fulda"; });
+			var eg = Neu<IUnterkunftEtage>(fm, e => { e.Unterkunft = Berg; e.Name = "Erdgeschoss"; });
+			var we = Neu<IUnterkunftWohnEinheit>(fm, w => { w.Unterkunft = Berg; w.Name = "Wohnung A"; });
 			var plan = System.IO.Path.GetTempFileName();
 			using (var grundriss = new Cairo.ImageSurface(Cairo.Format.Rgb24, 40, 30)) grundriss.WriteToPng(plan);
 			eg.SetBildDaten(fm, System.IO.File.ReadAllBytes(plan));
-			var z1 = Neu<IUnterkunftRaum>(r => { r.Unterkunft = Berg; r.Name = "Zimmer 1"; r.Betten = 2; r.Etage = eg; r.WohnEinheit = we; r.PlanX = 0.1; r.PlanY = 0.2; });
-			var z2 = Neu<IUnterkunftRaum>(r => { r.Unterkunft = Berg; r.Name = "Zimmer 2"; r.Betten = 3; r.Etage = eg; r.PlanX = 0.5; r.PlanY = 0.6; });
-			var t1 = Neu<IUnterkunftRaum>(r => { r.Unterkunft = Tal; r.Name = "Raum T1"; r.Betten = 2; });
+			var z1 = Neu<IUnterkunftRaum>(fm, r => { r.Unterkunft = Berg; r.Name = "Zimmer 1"; r.Betten = 2; r.Etage = eg; r.WohnEinheit = we; r.PlanX = 0.1; r.PlanY = 0.2; });
+			var z2 = Neu<IUnterkunftRaum>(fm, r => { r.Unterkunft = Berg; r.Name = "Zimmer 2"; r.Betten = 3; r.Etage = eg; r.PlanX = 0.5; r.PlanY = 0.6; });
+			var t1 = Neu<IUnterkunftRaum>(fm, r => { r.Unterkunft = Tal; r.Name = "Raum T1"; r.Betten = 2; });
 			IFluechtling Bewohner(string name, string vorname, string status, IUnterkunftRaum raum)
 			{
-				var f = Neu<IFluechtling>(x =>
+				var f = Neu<IFluechtling>(fm, x =>
 				{
 					x.Name = name; x.Vorname = vorname; x.KennNummer = "KN-" + vorname; x.Nationalitaet = "Syrien";
 					x.GeburtsDatum = new DateTime(1990, 1, 2); x.SprachNiveau = "A2"; x.AufWarteliste = true; x.WarteListeAb = DateTime.Today.AddDays(-30);
@@ -58,7 +51,7 @@ namespace Tests
 				f.Status = status;
 				f.StatusSeit = DateTime.Today.AddDays(-40);
 				f.DatenSpeichern(fm);
-				Neu<IUnterbringung>(ub => { ub.Fluechtling = f; ub.Unterkunft = raum.Unterkunft; ub.Raum = raum; ub.DatumVon = DateTime.Today.AddDays(-10); });
+				Neu<IUnterbringung>(fm, ub => { ub.Fluechtling = f; ub.Unterkunft = raum.Unterkunft; ub.Raum = raum; ub.DatumVon = DateTime.Today.AddDays(-10); });
 				return fm.GetItem<IFluechtling>(f.id);
 			}
 			Omar = Bewohner("Nasser", "Omar", "Duldung", z1);
@@ -67,39 +60,39 @@ namespace Tests
 			Omar.SetFamilie(fm, "NAS-1", null, true);
 			Lina.SetFamilie(fm, "NAS-1");
 			Omar.NeuerBetreuer(fm, Ich, false, false);
-			var träger = Neu<ITraeger>(t => { t.Name = "Sprachschule Mitte"; t.zHd = Ich; });
-			Kurs = Neu<IKurs>(k =>
+			var träger = Neu<ITraeger>(fm, t => { t.Name = "Sprachschule Mitte"; t.zHd = Ich; });
+			Kurs = Neu<IKurs>(fm, k =>
 			{
 				k.Traeger = träger; k.Bezeichnung = "Deutsch B1-Kurs"; k.Anfang = DateTime.Today.AddDays(-20); k.Ende = DateTime.Today.AddDays(40);
 				k.WochenTage = 1 | 4; k.AnfangsZeit = DateTime.Today.AddHours(9); k.EndZeit = DateTime.Today.AddHours(12); k.Plaetze = 10;
 				k.Ortsangabe = "Raum 12"; k.SprachNiveau = "A2"; k.ZielNiveau = "B1";
 			});
 			foreach (var f in new[] { Omar, Ali })
-				Neu<IFluechtlingKurs>(fk => { fk.Fluechtling = f; fk.Kurs = Kurs; fk.DatumVon = Kurs.Anfang; fk.DatumBis = Kurs.Ende; });
-			Anträge = new[] { ("Umzugsantrag", Omar), ("Kitaplatz", Lina) }.Select(x => Neu<IAntrag>(a =>
+				Neu<IFluechtlingKurs>(fm, fk => { fk.Fluechtling = f; fk.Kurs = Kurs; fk.DatumVon = Kurs.Anfang; fk.DatumBis = Kurs.Ende; });
+			Anträge = new[] { ("Umzugsantrag", Omar), ("Kitaplatz", Lina) }.Select(x => Neu<IAntrag>(fm, a =>
 				{ a.Titel = x.Item1; a.Fluechtling = x.Item2; a.Betreuer = Ich; a.Bearbeiter = Ich; a.Anmerkungen = "Anliegen: " + x.Item1; })).ToArray();
-			Gespräche = new[] { ("Erstgespräch", new[] { Omar }), ("Nachfrage Schule", new[] { Omar, Lina }) }.Select(x => Neu<IGespraech>(g =>
+			Gespräche = new[] { ("Erstgespräch", new[] { Omar }), ("Nachfrage Schule", new[] { Omar, Lina }) }.Select(x => Neu<IGespraech>(fm, g =>
 				{ g.Titel = x.Item1; g.Verfasser = Ich; g.Erstellt = DateTime.Today.AddDays(-2); g.Anmerkungen = "Inhalt: " + x.Item1; g.Fluechtlinge = x.Item2; })).ToArray();
 			foreach (var (az, titel) in new[] { ("AZ-1", "Wasserschaden"), ("AZ-2", "Fensterbruch") })
-				Neu<IUnterkunftHaftungsFall>(h => { h.Unterkunft = Berg; h.Aktenzeichen = az; h.Titel = titel; h.Datum = DateTime.Today.AddDays(-5); h.Betrag = 120.5; });
-			var zähler = Neu<IUnterkunftZähler>(z => { z.Unterkunft = Berg; z.Art = "Strom"; z.Nummer = "S-100"; });
+				Neu<IUnterkunftHaftungsFall>(fm, h => { h.Unterkunft = Berg; h.Aktenzeichen = az; h.Titel = titel; h.Datum = DateTime.Today.AddDays(-5); h.Betrag = 120.5; });
+			var zähler = Neu<IUnterkunftZähler>(fm, z => { z.Unterkunft = Berg; z.Art = "Strom"; z.Nummer = "S-100"; });
 			foreach (var (tage, stand) in new[] { (-30, 1000.0), (-1, 1150.0) })
-				Neu<IZählerStand>(s => { s.Zaehler = zähler; s.Datum = DateTime.Today.AddDays(tage); s.EingabeZeit = DateTime.Now; s.Stand = stand; s.Ableser = "Hausmeister"; });
-			Matratze = Neu<IMaterialArt>(m => { m.Name = "Matratze"; m.SollVorrat = 5; m.PrüfArt = "Sichtprüfung"; m.PrüfIntervall = 1; m.BestellInfo = "Bettenhaus"; });
-			var löscher = Neu<IMaterialArt>(m => { m.Name = "Feuerlöscher"; m.PrüfArt = "Sichtprüfung"; m.PrüfIntervall = 12; });
-			Lager = Neu<IMaterialLager>(l => { l.Name = "Lager Nord"; l.Strasse = "Hafenstraße 2"; l.PLZ = "34125"; l.Ort = "Kassel"; });
+				Neu<IZählerStand>(fm, s => { s.Zaehler = zähler; s.Datum = DateTime.Today.AddDays(tage); s.EingabeZeit = DateTime.Now; s.Stand = stand; s.Ableser = "Hausmeister"; });
+			Matratze = Neu<IMaterialArt>(fm, m => { m.Name = "Matratze"; m.SollVorrat = 5; m.PrüfArt = "Sichtprüfung"; m.PrüfIntervall = 1; m.BestellInfo = "Bettenhaus"; });
+			var löscher = Neu<IMaterialArt>(fm, m => { m.Name = "Feuerlöscher"; m.PrüfArt = "Sichtprüfung"; m.PrüfIntervall = 12; });
+			Lager = Neu<IMaterialLager>(fm, l => { l.Name = "Lager Nord"; l.Strasse = "Hafenstraße 2"; l.PLZ = "34125"; l.Ort = "Kassel"; });
 			void Exemplar(IMaterialArt art, string kennung, Action<IMaterialZuordnung> ort)
 			{
-				var ex = Neu<IMaterialExemplar>(e => { e.Art = art; e.Kennung = kennung; e.Anschaffung = DateTime.Today.AddYears(-2); e.Pruefung = DateTime.Today.AddYears(-1); });
-				Neu<IMaterialZuordnung>(z => { z.Exemplar = ex; z.Anfang = DateTime.Today.AddDays(-50); ort(z); });
+				var ex = Neu<IMaterialExemplar>(fm, e => { e.Art = art; e.Kennung = kennung; e.Anschaffung = DateTime.Today.AddYears(-2); e.Pruefung = DateTime.Today.AddYears(-1); });
+				Neu<IMaterialZuordnung>(fm, z => { z.Exemplar = ex; z.Anfang = DateTime.Today.AddDays(-50); ort(z); });
 			}
 			Exemplar(Matratze, "MAT-1", z => z.Lager = Lager);
 			Exemplar(Matratze, "MAT-2", z => z.Fluechtling = Omar);
 			Exemplar(löscher, "FL-1", z => { z.Unterkunft = Berg; z.Raum = z2; });
-			var liste = Neu<ICheckListe>(c => { c.Name = "Einzug"; c.Eintragungen = "Schlüssel übergeben\nBettwäsche ausgegeben"; });
-			Checkliste = Neu<ICheckListInstanz>(i => { i.Fluechtling = Omar; i.Name = "Einzug"; i.Erstellung = DateTime.Today; i.Ersteller = Ich; });
+			var liste = Neu<ICheckListe>(fm, c => { c.Name = "Einzug"; c.Eintragungen = "Schlüssel übergeben\nBettwäsche ausgegeben"; });
+			Checkliste = Neu<ICheckListInstanz>(fm, i => { i.Fluechtling = Omar; i.Name = "Einzug"; i.Erstellung = DateTime.Today; i.Ersteller = Ich; });
 			liste.BuildInstanz(fm, Checkliste);
-			Neu<IFormular>(f => { f.Name = "TeilnehmerListe"; f.Art = FormularArt.Serienbrief; f.Original = "Teilnehmerliste <ku_Bezeichnung>"; });
+			Neu<IFormular>(fm, f => { f.Name = "TeilnehmerListe"; f.Art = FormularArt.Serienbrief; f.Original = "Teilnehmerliste <ku_Bezeichnung>"; });
 		}
 
 		/// <summary>Der Text des Ausdrucks als PDF</summary>
@@ -112,12 +105,7 @@ namespace Tests
 	/// <summary>Jeder Ausdruck über IFlueMa.GetAusdruck, als PDF (Meta2PDF) mit seinen Daten</summary>
 	public class BerichtTests
 	{
-		// Vor dem ersten Zugriff auf Cfg und LibDBDes geladen: Mono bindet deren Aufrufe beim Übersetzen.
-		public BerichtTests()
-		{
-			Firebird.Bereit();
-			Utils.LibDBDes.DES_Load();
-		}
+		public BerichtTests() => Firebird.Bereit();
 
 		static void Enthält(string text, params string[] teile)
 		{

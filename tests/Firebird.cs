@@ -1,13 +1,14 @@
 using System;
 using System.IO;
-using System.Text.RegularExpressions;
 using DBTools;
 
 namespace Tests
 {
 	/// <summary>
 	/// Der Firebird-Server dieses Rechners (AeneasServer, sonst localhost): der Datenbankzugang
-	/// wird geladen und der Server eingerichtet (Benutzer TORBETRO), einmal je Testlauf.
+	/// und der Formular-Designer (LibDBDes) werden geladen und der Server eingerichtet (Benutzer
+	/// TORBETRO), einmal je Testlauf. Jede Testklasse ruft Bereit() in ihrem Konstruktor, denn Mono
+	/// bindet die Aufrufe beider Bibliotheken, wenn es eine Methode übersetzt, die sie verwendet.
 	/// </summary>
 	public static class Firebird
 	{
@@ -16,18 +17,15 @@ namespace Tests
 		static Firebird()
 		{
 			HEDBCon.Load();
+			Utils.LibDBDes.DES_Load();
 			if (!MandantenverwaltungMehrereMandanten.SetupServer(Server, out _, SysdbaPasswort(), ""))
 				throw new Exception("Firebird-Server nicht eingerichtet: " + Cfg.GetLog());
 		}
 
 		public static void Bereit() { }
 
-		/// <summary>Debians SYSDBA-Passwort</summary>
-		public static string SysdbaPasswort()
-		{
-			var m = Regex.Match(File.ReadAllText("/etc/firebird/3.0/SYSDBA.password"), "ISC_PASSWORD=\"?([^\"\\n]*)");
-			return m.Groups[1].Value;
-		}
+		/// <summary>Debians SYSDBA-Passwort (wie es der Konsolenstart liest)</summary>
+		public static string SysdbaPasswort() => Start.Programm.SysdbaPasswort();
 
 		public static string Pfad(string name) => MandantenverwaltungMehrereMandanten.DatenVerzeichnis + "/" + name + ".fdb";
 

@@ -52,4 +52,24 @@ namespace Tests
 
 		public static IFlueMa Admin() => Service.Login("torbetro", AdminPasswort, out _);
 	}
+
+	/// <summary>Anlegen von Testdaten über die Datenklassen</summary>
+	public static class Daten
+	{
+		static int nr = (int)(DateTime.Now.Ticks / 10000000 % 100000) * 100;
+
+		/// <summary>Eine in diesem Testlauf neue Nummer (für eindeutige Namen)</summary>
+		public static int Nummer() => ++nr;
+
+		public static string Eindeutig(string s) => s + Nummer();
+
+		/// <summary>Ein neuer Datensatz, wie setzen ihn füllt, gespeichert</summary>
+		public static T Neu<T>(IFlueMa fm, Action<T> setzen) where T : IDBObjekt
+		{
+			var o = fm.NewItem<T>();
+			setzen(o);
+			o.DatenSpeichern(fm);
+			return o;
+		}
+	}
 }

@@ -22,7 +22,6 @@ namespace Tests
 			?? Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Portal).Assembly.Location), "../../../../build/mails"));
 		public const string Passwort = "Geheim-123";
 		public static readonly TFlueMaService Service;
-		static int nr = (int)(DateTime.Now.Ticks / 10000000 % 100000) * 100;
 
 		static Portal()
 		{
@@ -39,8 +38,6 @@ namespace Tests
 		public const string Niveau = "B1";
 
 		public static IFlueMa Admin() => Service.Login("torbetro", global::Tests.Mandant.AdminPasswort, out _);
-
-		public static string Eindeutig(string s) => s + (++nr);
 
 		/// <summary>Ein Benutzer mit allen Rechten (Rolle "Alles freigegeben"), Anmeldung login/Passwort</summary>
 		public static IPerson Benutzer(IFlueMa fm, string name)
@@ -61,7 +58,7 @@ namespace Tests
 		public static IUnterkunft Unterkunft(IFlueMa fm, IPerson p)
 		{
 			var u = fm.NewItem<IUnterkunft>();
-			u.Name = Eindeutig("Haus ");
+			u.Name = Daten.Eindeutig("Haus ");
 			u.Strasse = "Lindenweg 3";
 			u.PLZ = "34117";
 			u.Ort = "Kassel";
@@ -86,7 +83,7 @@ namespace Tests
 			var f = fm.NewItem<IFluechtling>();
 			f.Name = name;
 			f.Vorname = "Amal";
-			f.KennNummer = Eindeutig("K");
+			f.KennNummer = Daten.Eindeutig("K");
 			f.GeburtsDatum = new DateTime(1991, 3, 8);
 			f.DatenSpeichern(fm);
 			var ub = fm.NewItem<IUnterbringung>();

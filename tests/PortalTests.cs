@@ -17,7 +17,7 @@ namespace Tests
 		public void AnmeldenMitMandantFalschesPasswortLeeresFeldUndAbmelden()
 		{
 			var fm = Portal.Admin();
-			var p = Portal.Benutzer(fm, Portal.Eindeutig("Login"));
+			var p = Portal.Benutzer(fm, Daten.Eindeutig("Login"));
 			var b = new Browser().Get();
 			b.Klick("btnLogin", ("MandantenAuswahl", Portal.Mandant), ("lgName", p.Login), ("lgPassword", ""));
 			Assert.Equal("Bitte geben Sie Anmeldenamen und Passwort ein.", b.Text("LoginMeldung"));
@@ -33,7 +33,7 @@ namespace Tests
 		[Fact]
 		public void PasswortVergessenLegtEineMailImOrdnerDesVersendersAb()
 		{
-			var p = Portal.Benutzer(Portal.Admin(), Portal.Eindeutig("Vergessen"));
+			var p = Portal.Benutzer(Portal.Admin(), Daten.Eindeutig("Vergessen"));
 			var b = new Browser().Get();
 			b.Klick("btnVergessen", ("MandantenAuswahl", Portal.Mandant), ("lgName", p.Login));
 			Assert.Equal("Sie erhalten ein neues Passwort per Mail", b.Text("LoginMeldung"));
@@ -47,20 +47,20 @@ namespace Tests
 		/// <summary>Ein Betreuer mit Unterkunft, ein Bewohner in einem laufenden Kurs und zwei offene Warnungen</summary>
 		static (IPerson p, IFluechtling f, IFluechtlingKurs fk, IKurs k, IUnterkunft u) Kurslage(IFlueMa fm, string name)
 		{
-			var p = Portal.Benutzer(fm, Portal.Eindeutig(name));
+			var p = Portal.Benutzer(fm, Daten.Eindeutig(name));
 			var u = Portal.Unterkunft(fm, p);
-			var f = Portal.Bewohner(fm, u, Portal.Eindeutig("Bewohner"));
+			var f = Portal.Bewohner(fm, u, Daten.Eindeutig("Bewohner"));
 			var t = fm.NewItem<ITraeger>();
-			t.Name = Portal.Eindeutig("Träger ");
+			t.Name = Daten.Eindeutig("Träger ");
 			t.zHd = p;
 			t.DatenSpeichern(fm);
 			var k = fm.NewItem<IKurs>();
 			k.Traeger = t;
-			k.Bezeichnung = Portal.Eindeutig("Deutsch A");
+			k.Bezeichnung = Daten.Eindeutig("Deutsch A");
 			k.Anfang = DateTime.Today.AddDays(-10);
 			k.Ende = DateTime.Today.AddDays(60);
 			k.Plaetze = 3;
-			k.SprachNiveau = Portal.Eindeutig("N");
+			k.SprachNiveau = Daten.Eindeutig("N");
 			k.DatenSpeichern(fm);
 			var fk = fm.NewItem<IFluechtlingKurs>();
 			fk.Fluechtling = f;
@@ -123,10 +123,10 @@ namespace Tests
 		public void BetreuungUnbetreuterBewohnerÜbernehmen()
 		{
 			var fm = Portal.Admin();
-			var p = Portal.Benutzer(fm, Portal.Eindeutig("Betreuer"));
+			var p = Portal.Benutzer(fm, Daten.Eindeutig("Betreuer"));
 			var u = Portal.Unterkunft(fm, p);
-			var f1 = Portal.Bewohner(fm, u, Portal.Eindeutig("Unbetreut"));
-			var f2 = Portal.Bewohner(fm, u, Portal.Eindeutig("Unbetreut"));
+			var f1 = Portal.Bewohner(fm, u, Daten.Eindeutig("Unbetreut"));
+			var f2 = Portal.Bewohner(fm, u, Daten.Eindeutig("Unbetreut"));
 			var b = Portal.Angemeldet(p.Login).Klick("Betreuung");
 			Assert.Equal(new[] { f1.id, f2.id }.Select(x => x.ToString()).OrderBy(x => x), b.Liste("Unbetreute").Select(x => x.wert).OrderBy(x => x));
 			b.Klick("BetreuungUebernehmen");
@@ -156,8 +156,8 @@ namespace Tests
 		public void FotoWirdAusgeliefertSonstDerPlatzhalter()
 		{
 			var fm = Portal.Admin();
-			var p = Portal.Benutzer(fm, Portal.Eindeutig("Fotograf"));
-			var f = Portal.Bewohner(fm, Portal.Unterkunft(fm, p), Portal.Eindeutig("Foto"));
+			var p = Portal.Benutzer(fm, Daten.Eindeutig("Fotograf"));
+			var f = Portal.Bewohner(fm, Portal.Unterkunft(fm, p), Daten.Eindeutig("Foto"));
 			var bild = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 9, 8, 7, 6 };
 			f.SetBildDaten(fm, bild);
 			var b = Portal.Angemeldet(p.Login);
@@ -171,9 +171,9 @@ namespace Tests
 		public void AntragFürEinenFlüchtlingStellenUndAnsehen()
 		{
 			var fm = Portal.Admin();
-			var p = Portal.Benutzer(fm, Portal.Eindeutig("Antragsteller"));
-			var f = Portal.Bewohner(fm, Portal.Unterkunft(fm, p), Portal.Eindeutig("Antrag"));
-			var text = Portal.Eindeutig("Braucht ein Zimmer im Erdgeschoss ");
+			var p = Portal.Benutzer(fm, Daten.Eindeutig("Antragsteller"));
+			var f = Portal.Bewohner(fm, Portal.Unterkunft(fm, p), Daten.Eindeutig("Antrag"));
+			var text = Daten.Eindeutig("Braucht ein Zimmer im Erdgeschoss ");
 			var b = Portal.Angemeldet(p.Login).Klick("Antraege");
 			b.Wähle("Fluechtlinge", f.id.ToString());
 			b.Klick("AntragBeginnen");
@@ -189,10 +189,10 @@ namespace Tests
 		public void OffenenVorgangAbschließenUndWeiterleiten()
 		{
 			var fm = Portal.Admin();
-			var p = Portal.Benutzer(fm, Portal.Eindeutig("Bearbeiter"));
-			var kollege = Portal.Benutzer(fm, Portal.Eindeutig("Kollege"));
-			var dritter = Portal.Benutzer(fm, Portal.Eindeutig("Dritter"));
-			var f = Portal.Bewohner(fm, Portal.Unterkunft(fm, p), Portal.Eindeutig("Vorgang"));
+			var p = Portal.Benutzer(fm, Daten.Eindeutig("Bearbeiter"));
+			var kollege = Portal.Benutzer(fm, Daten.Eindeutig("Kollege"));
+			var dritter = Portal.Benutzer(fm, Daten.Eindeutig("Dritter"));
+			var f = Portal.Bewohner(fm, Portal.Unterkunft(fm, p), Daten.Eindeutig("Vorgang"));
 			IAntrag Antrag(string titel)
 			{
 				var a = fm.NewItem<IAntrag>();
@@ -234,7 +234,7 @@ namespace Tests
 			var wartend = new IFluechtling[3];
 			for (int i = 0; i < 3; i++)
 			{
-				wartend[i] = Portal.Bewohner(fm, u, Portal.Eindeutig("Wartend"));
+				wartend[i] = Portal.Bewohner(fm, u, Daten.Eindeutig("Wartend"));
 				wartend[i].SprachNiveau = k.SprachNiveau;
 				wartend[i].AufWarteliste = true;
 				wartend[i].WarteListeAb = DateTime.Today.AddDays(-5 + i);
@@ -259,8 +259,8 @@ namespace Tests
 		public void SprachprüfungNachKennnummerFindenUndErgebnisEintragen()
 		{
 			var fm = Portal.Admin();
-			var p = Portal.Benutzer(fm, Portal.Eindeutig("Prüfer"));
-			var f = Portal.Bewohner(fm, Portal.Unterkunft(fm, p), Portal.Eindeutig("Prüfling"));
+			var p = Portal.Benutzer(fm, Daten.Eindeutig("Prüfer"));
+			var f = Portal.Bewohner(fm, Portal.Unterkunft(fm, p), Daten.Eindeutig("Prüfling"));
 			var niveau = Portal.Niveau;
 			var b = Portal.Angemeldet(p.Login).Klick("SprachPruefungen");
 			b.Klick("KennNummerSuchen", ("KennNummer", f.KennNummer));
@@ -277,7 +277,7 @@ namespace Tests
 		[Fact]
 		public void PasswortÄndernUndMitDemNeuenAnmelden()
 		{
-			var p = Portal.Benutzer(Portal.Admin(), Portal.Eindeutig("Wechsler"));
+			var p = Portal.Benutzer(Portal.Admin(), Daten.Eindeutig("Wechsler"));
 			var b = Portal.Angemeldet(p.Login).Klick("Passwort");
 			b.Klick("btnPasswortAendern", ("NeuesPassword1", "Neu-456"), ("NeuesPassword2", "Neu-457"));
 			Assert.Equal("Die Passwort-Wiederholung ist nicht korrekt", b.Text("PasswortAendernMeldung"));
