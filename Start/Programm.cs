@@ -30,7 +30,14 @@ public static class Programm {
                 return 1;
             }
         }
-        var fms = DoInit.ProgrammInit(parser, out var update, out _);
+        TFlueMaService fms;
+        bool update;
+        try {
+            fms = DoInit.ProgrammInit(parser, out update, out _);
+        } catch (ConnectException e) {
+            Console.Error.WriteLine(e.Message);
+            return 2;
+        }
         if (fms == null) {
             Console.WriteLine(update ? "Die Datenbank muss aktualisiert werden." : "Der Mandant kann nicht geöffnet werden.");
             return 2;

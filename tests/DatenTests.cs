@@ -27,7 +27,8 @@ namespace Tests
 			db.Disconnect();
 			Assert.Equal(0, Mandant.Starten(out var ausgabe, "-s", Firebird.Server, "-m", Mandant.Kuerzel));
 			Assert.Contains("Die Datenbank ist aktuell.", ausgabe);
-			Assert.NotEqual(0, Mandant.Starten(out ausgabe, "-s", Firebird.Server, "-m", "GibtEsNicht"));
+			Assert.Equal(2, Mandant.Starten(out ausgabe, "-s", Firebird.Server, "-m", "GibtEsNicht"));
+			Assert.Equal("Unbekannter Mandant: 'GibtEsNicht'", ausgabe.Trim());
 		}
 
 		[Fact]

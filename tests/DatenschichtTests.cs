@@ -46,6 +46,8 @@ namespace Tests
 			Assert.Equal(vater.id, fm.SucheFluechtlingBildKey(vater.BildKey).id);
 			Assert.Contains(fm.SucheFluechtlingGeburtsDatum(new DateTime(1979, 4, 3), true), f => f.id == vater.id);
 			Assert.Contains(fm.SucheFluechtlingStatusEnde(DateTime.Today.AddDays(20)), f => f.id == vater.id);
+			var wartend = new[] { 19, 9, 2 }.Select(tage => Neu<IFluechtling>(fm, w => { w.Name = "W" + n; w.SprachNiveau = n; w.AufWarteliste = true; w.WarteListeAb = DateTime.Today.AddDays(-tage); })).ToArray();
+			Assert.Equal(new[] { 0, 1, 2 }, wartend.Select(w => fm.WarteListeVor(w.WarteListeAb.Value, n)));
 
 			var familie = fm.GetFamilie("FAM" + n);
 			Assert.Equal(2, familie.Length);
@@ -99,6 +101,8 @@ namespace Tests
 			Assert.Equal(4, u.CountBetten(fm));
 			foreach (BerechnungArt art in Enum.GetValues(typeof(BerechnungArt)))
 				Assert.Equal(art, fm.GetBerechnungArt(fm.NameBerechnungArt(art)));
+			Assert.Equal(8, fm.BerechnungArtNamen().Distinct().Count());
+			Assert.Equal(8, fm.BerechnungArtNamen().Length);
 
 			Neu<IUnterkunftProtokoll>(fm, p => { p.Unterkunft = u; p.Titel = "Begehung"; p.Kategorie = "Technik"; p.Anmerkungen = "Heizung defekt"; p.Erstellt = DateTime.Today; p.Verfasser = fm.EigenePersonendaten(); });
 			Neu<IUnterkunftProtokoll>(fm, p => { p.Unterkunft = u; p.Titel = "Nachkontrolle"; p.Kategorie = "Technik"; p.Erstellt = DateTime.Today; p.Verfasser = fm.EigenePersonendaten(); });
@@ -199,6 +203,8 @@ namespace Tests
 			var fm = (TFlueMa)Mandant.Admin();
 			string n = Eindeutig("Liste ");
 			var wl = fm.AddWerteliste(n);
+			Assert.Same(wl, fm.GetWerteliste(n));
+			Assert.Same(wl, fm.AddWerteliste(n));
 			fm.ReloadDynamikFelder();
 			Assert.True(wl.Bereich >= 100);
 			wl.AddWerte(fm, "Rot", "Grün");
@@ -257,7 +263,7 @@ namespace Tests
 			var fm = (TFlueMa)Mandant.Admin();
 			string n = Eindeutig("Geld");
 			var go = Neu<IGebührenOrdnung>(fm, g => { g.Name = n; g.GültigAb = DateTime.Today.AddYears(5); });
-			Neu<IBescheidPosition>(fm, b => { b.GebOrdnung = go; b.Name = "Unterkunft"; b.Betrag = 210.5; b.Berechnung = BerechnungArt.JePerson; });
+			Neu<IBescheidPosition>(fm, b => { b.GebOrdnung = go; b.Name = "Unterkunft"; b.Betrag = 210.5; b.Berechnung = BerechnungArt.Person; });
 			Neu<IBescheidPosition>(fm, b => { b.GebOrdnung = go; b.Name = "Nebenkosten"; b.Betrag = 40; });
 			Assert.Equal(go.id, fm.GetGebührenOrdnung(DateTime.Today.AddYears(6)).id);
 			Assert.Equal(new[] { "Nebenkosten", "Unterkunft" }, go.GetBescheidPositionen(fm).Select(b => b.Name).OrderBy(x => x));
@@ -339,6 +345,9 @@ namespace Tests
 			Assert.Equal(2, fm.GetZuordnungen(ex[1]).Length);
 			Assert.Single(fm.GetZuordnungen(f, true));
 			Assert.True(fm.GetItem<IMaterialExemplar>(ex[0].id).PrüfungFällig);
+			var matratze = Neu<IMaterialArt>(fm, a => { a.Name = n + " 90x200"; });
+			var kennungen = Enumerable.Range(0, 3).Select(_ => Neu<IMaterialExemplar>(fm, e => { e.Art = matratze; e.SetKennung(fm); }).Kennung);
+			Assert.Equal(new[] { n + " 90x200 1", n + " 90x200 2", n + " 90x200 3" }, kennungen);
 
 			var liste = Neu<ICheckListe>(fm, c => { c.Name = n; c.Eintragungen = "Ausweis kopiert\nHausordnung erklärt"; });
 			var inst = Neu<ICheckListInstanz>(fm, i => { i.Fluechtling = f; i.Name = n; i.Erstellung = DateTime.Today; i.Ersteller = fm.EigenePersonendaten(); });
@@ -387,9 +396,11 @@ namespace Tests
 			job.Titel = n;
 			job.Person = fm.EigenePersonendaten();
 			job.AddPlatzhalter("Name", "Wert mit = Zeichen");
+			job.AddPlatzhalter("Pfad", @"C:\temp\n");
 			job.DatenSpeichern(fm);
 			var gelesen = ((TFlueMa)Mandant.Admin()).GetAll<IDruckJob>("id=?", "", job.id).Single();
 			Assert.Equal("Wert mit = Zeichen", gelesen.DruckParameter.Single(p => p.Name == "Name").Wert);
+			Assert.Equal(@"C:\temp\n", gelesen.DruckParameter.Single(p => p.Name == "Pfad").Wert);
 			var auftrag = Neu<IVersandAuftrag>(fm, v => { v.Titel = n; v.Person = fm.EigenePersonendaten(); v.WochenTag = (int)DateTime.Today.DayOfWeek; v.Empfaenger = "a@example.org"; });
 			Assert.True(fm.GetVersandAuftraege().Single(v => v.id == auftrag.id).MatchDate(DateTime.Today));
 		}

@@ -7,7 +7,7 @@ using Grpc.Core;
 namespace DokManClient
 {
 	/// <summary>
-	/// Zugang zum Dokumentenserver (gRPC-Dienst DokumentService): Anmeldung, Suche und Zählung von
+	/// Zugang zum Dokumentenserver (gRPC-Dienst DokumentService) mit dem Token des Anwenders: Suche und Zählung von
 	/// Dokumenten anhand ihrer Referenz-Labels.
 	/// </summary>
 	public class DMClient
@@ -20,21 +20,13 @@ namespace DokManClient
 		public readonly string ConInfo;
 		public string Token { get; private set; }
 
-		/// <summary>Verbindet mit dem Dienst auf host:port; ConInfo bezeichnet den Mandanten, token die Anmeldung.</summary>
+		/// <summary>Verbindet mit dem Dienst auf host:port; ConInfo bezeichnet den Mandanten, token den Anwender (IPerson.DokManToken).</summary>
 		public DMClient(string host, int port, string conInfo, string token = null)
 		{
 			channel = new Channel(host, port, ChannelCredentials.Insecure);
 			client = new DokumentService.DokumentServiceClient(channel);
 			ConInfo = conInfo ?? "";
 			Token = token ?? "";
-		}
-
-		/// <summary>Meldet den Benutzer an und merkt sich das Token; false, wenn der Dienst ablehnt.</summary>
-		public bool LogIn(string name, string passwort, string lizenz = "")
-		{
-			var r = client.LogIn(new mLogIn { ConInfo = ConInfo, Name = name ?? "", Password = passwort ?? "", Lizenz = lizenz ?? "" });
-			if (r.Ok) Token = r.Token;
-			return r.Ok;
 		}
 
 		private mSuche Suche(string[] ownerLabels, string[] creatorLabels, DateTime? von, DateTime? bis, string kategorie, string titel)

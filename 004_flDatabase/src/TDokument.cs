@@ -240,7 +240,7 @@ namespace flDatabase
 			var l = new List<DruckPlatzhalter>();
 			foreach (var z in (s ?? "").Split('\n')) {
 				int p = z.IndexOf('=');
-				if (p > 0) l.Add(DruckPlatzhalter.Create(z.Substring(0, p), z.Substring(p + 1).Replace("\\n", "\n").Replace("\\\\", "\\")));
+				if (p > 0) l.Add(DruckPlatzhalter.Create(z.Substring(0, p), System.Text.RegularExpressions.Regex.Replace(z.Substring(p + 1), @"\\(.)", m => m.Groups[1].Value == "n" ? "\n" : m.Groups[1].Value)));
 			}
 			return l.ToArray();
 		}

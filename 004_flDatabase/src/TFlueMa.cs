@@ -126,10 +126,10 @@ namespace flDatabase {
 			UserID = uid;
 			this.OnePass = OnePass;
 			UseDokMan = !string.IsNullOrWhiteSpace(GetEnv(EnvVal.DOKMAN));
-			if (UseDokMan && DMClient.GlobalClient == null)
-				DMClient.GlobalClient = new DMClient(GetEnv(EnvVal.DokMan_Host), GetEnvInt(EnvVal.DokMan_Port, 50051), GetEnv(EnvVal.DokMan_ConInfo), Cfg.DokManToken);
 			ÄnderungenProtokollieren = true; // Default
 			IPerson eig = EigenePersonendaten();
+			if (UseDokMan && DMClient.GlobalClient?.Token != (eig?.DokManToken ?? ""))
+				DMClient.GlobalClient = new DMClient(GetEnv(EnvVal.DokMan_Host), GetEnvInt(EnvVal.DokMan_Port, 50051), GetEnv(EnvVal.DokMan_ConInfo), eig?.DokManToken);
 			InternerAnwender = eig?.HatRecht(this, Berechtigung.Intern) == true;
 			ExternerAnwender = eig?.HatRecht(this, Berechtigung.Extern) == true;
 			AdminAnwender = eig?.HatRecht(this, Berechtigung.Admin) == true;
@@ -1716,7 +1716,7 @@ namespace flDatabase {
 		public int WarteListeVor(DateTime Datum, string SprachNiveau) {
 			GetDB();
 			try {
-				return GetCount<IFluechtling>("AbgangDatum IS NULL AND AufWarteListe<>0 AND WarteListeAb>? AND SprachNiveau=?", Datum, SprachNiveau);
+				return GetCount<IFluechtling>("AbgangDatum IS NULL AND AufWarteListe<>0 AND WarteListeAb<? AND SprachNiveau=?", Datum, SprachNiveau);
 			} finally {
 				ReleaseDB();
 			}
@@ -1902,6 +1902,7 @@ namespace flDatabase {
 				rv = new TWerteListe(this, GetNewID(DBObjekt.GetTabName(typeof(IWerteListe))));
 				rv.Name = wl;
 				rv.DatenSpeichern(this);
+				AddWL(rv);
 			}
 			return rv;
 		}
@@ -1916,6 +1917,7 @@ namespace flDatabase {
 				rv.Bereich = wl;
 				rv.Name = wl.ToString();
 				rv.DatenSpeichern(this);
+				AddWL(rv);
 			}
 			return rv;
 		}
@@ -3276,27 +3278,27 @@ namespace flDatabase {
 		/// <summary>Liefert den Text zur gegebenen Berechnungsart.</summary>
 		public string NameBerechnungArt(BerechnungArt a) {
 			switch (a) {
-			case BerechnungArt.BettenJeQM: return "1 - je qm / Betten";
-			case BerechnungArt.JePerson: return "2 - je Person";
-			case BerechnungArt.BettenJeZimmer: return "3 - je Raum / Betten";
-			case BerechnungArt.BettenJeNeutoQm: return "4 - je qm netto / Betten";
-			case BerechnungArt.BelegungJeQM: return "5 - je qm / Belegung";
-			case BerechnungArt.BelegungJeZimmer: return "6 - je Raum / Belegung";
-			case BerechnungArt.BelegungJeNettoQM: return "7 - je qm netto / Belegung";
+			case BerechnungArt.Fläche_Betten: return "1 - je qm / Betten";
+			case BerechnungArt.Person: return "2 - je Person";
+			case BerechnungArt.Raum_Betten: return "3 - je Raum / Betten";
+			case BerechnungArt.FlächeNetto_Betten: return "4 - je qm netto / Betten";
+			case BerechnungArt.Fläche_Belegung: return "5 - je qm / Belegung";
+			case BerechnungArt.Raum_Belegung: return "6 - je Raum / Belegung";
+			case BerechnungArt.FlächeNetto_Belegung: return "7 - je qm netto / Belegung";
 			default: return "0 - keine Berechnung";
 			}
 		}
-		/// <summary>Liefert die zur gegebenen Eingabe passende BerechnungsArt, default=Unbestimmt.</summary>
+		/// <summary>Liefert die zur gegebenen Eingabe passende BerechnungsArt, default=None.</summary>
 		public BerechnungArt GetBerechnungArt(string s) {
 			switch (s.Prefix(1)) {
-			case "1": return BerechnungArt.BettenJeQM;
-			case "2": return BerechnungArt.JePerson;
-			case "3": return BerechnungArt.BettenJeZimmer;
-			case "4": return BerechnungArt.BettenJeNeutoQm;
-			case "5": return BerechnungArt.BelegungJeQM;
-			case "6": return BerechnungArt.BelegungJeZimmer;
-			case "7": return BerechnungArt.BelegungJeNettoQM;
-			default: return BerechnungArt.Unbestimmt;
+			case "1": return BerechnungArt.Fläche_Betten;
+			case "2": return BerechnungArt.Person;
+			case "3": return BerechnungArt.Raum_Betten;
+			case "4": return BerechnungArt.FlächeNetto_Betten;
+			case "5": return BerechnungArt.Fläche_Belegung;
+			case "6": return BerechnungArt.Raum_Belegung;
+			case "7": return BerechnungArt.FlächeNetto_Belegung;
+			default: return BerechnungArt.None;
 			}
 		}
 		/// <summary>Liefert die lokalisierten Berechnungsart zu den Feld-Namen.</summary>

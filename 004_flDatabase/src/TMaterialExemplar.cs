@@ -79,7 +79,7 @@ namespace flDatabase
 		public bool SetKennung(IFlueMa fm) {
 			if (!string.IsNullOrWhiteSpace(Kennung)) return false;
 			var alle = Art == null || fm.GetEnvBool(EnvVal.MaterialFortlaufend) ? fm.GetExemplare() : fm.GetExemplare(Art);
-			int nr = alle.Select(e => Tools.GetInt(Tools.GetNumeric(e.Kennung ?? "", false))).DefaultIfEmpty(0).Max() + 1;
+			int nr = alle.Select(e => Tools.GetInt(System.Text.RegularExpressions.Regex.Match(e.Kennung ?? "", @"\d+$").Value)).DefaultIfEmpty(0).Max() + 1;
 			Kennung = (Art == null || fm.GetEnvBool(EnvVal.MaterialFortlaufend) ? "" : Art.Name + " ") + nr;
 			return true;
 		}

@@ -13,13 +13,5 @@ namespace flInterface
         Fläche_Belegung,
         Raum_Belegung,
         FlächeNetto_Belegung,
-        Unbestimmt = None,
-        BettenJeQM = Fläche_Betten,
-        JePerson = Person,
-        BettenJeZimmer = Raum_Betten,
-        BettenJeNeutoQm = FlächeNetto_Betten,
-        BelegungJeQM = Fläche_Belegung,
-        BelegungJeZimmer = Raum_Belegung,
-        BelegungJeNettoQM = FlächeNetto_Belegung,
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the document server (gRPC service DokMan.DokumentService), outside code that is
 // not available: a small working replacement on 127.0.0.1 with the calls the program and its
-// tests make. It issues tokens at LogIn (the sign-in itself is not checked), keeps the documents
+// tests make. It does not rebuild the server's sign-in (LogIn is not served): it accepts a request
+// whose token is not empty and refuses an empty one. It keeps the documents
 // it is given (CreateDoc) in memory and answers FindDokumente and CountDokumente by filtering them.
 // Start: mono DokManServer.exe [port]   (default port 50051)
 using System;
@@ -17,22 +18,11 @@ namespace DokManServer
 	public class Dienst : DokumentService.DokumentServiceBase
 	{
 		private readonly List<rDok> dokumente = new List<rDok>();
-		private readonly HashSet<string> tokens = new HashSet<string>();
 		private int nr;
 
-		private void Pruefen(string token)
+		private static void Pruefen(string token)
 		{
-			lock (tokens)
-				if (!tokens.Contains(token ?? "")) throw new RpcException(new Status(StatusCode.Unauthenticated, "Unbekanntes Token"));
-		}
-
-		public override Task<rToken> LogIn(mLogIn request, ServerCallContext context)
-		{
-			if (string.IsNullOrWhiteSpace(request.Name))
-				return Task.FromResult(new rToken { Ok = false });
-			string token = Guid.NewGuid().ToString("N");
-			lock (tokens) tokens.Add(token);
-			return Task.FromResult(new rToken { Ok = true, Token = token, Login = request.Name });
+			if (string.IsNullOrEmpty(token)) throw new RpcException(new Status(StatusCode.Unauthenticated, "Kein Token"));
 		}
 
 		public override Task<rNamedID> CreateDoc(mDocCreate request, ServerCallContext context)
