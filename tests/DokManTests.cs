@@ -44,6 +44,7 @@ namespace Tests
 				fm.SetEnv(EnvVal.DokMan_Port, port.ToString());
 				var admin = Mandant.Admin();
 				Assert.True(((TFlueMa)admin).UseDokMan);
+				Mandant.Service.Login(null, null, out _); // die Dienstprüfung ohne Anwender lässt die Verbindung unverändert
 				Assert.Equal(new[] { "Attest" }, admin.GetDokumente(new IDokumentEigentümer[] { fl[1] }, null, null, null, null, null).Select(d => d.Titel));
 				Assert.Equal(new[] { "Ausweis", "Bescheid" }, admin.GetDokumente(new IDokumentEigentümer[] { fl[0] }, null, null, null, null, null).Select(d => d.Titel).OrderBy(t => t));
 				Assert.True(admin.HatDokumente(fl[0]));

@@ -128,8 +128,8 @@ namespace flDatabase {
 			UseDokMan = !string.IsNullOrWhiteSpace(GetEnv(EnvVal.DOKMAN));
 			ÄnderungenProtokollieren = true; // Default
 			IPerson eig = EigenePersonendaten();
-			if (UseDokMan && DMClient.GlobalClient?.Token != (eig?.DokManToken ?? ""))
-				DMClient.GlobalClient = new DMClient(GetEnv(EnvVal.DokMan_Host), GetEnvInt(EnvVal.DokMan_Port, 50051), GetEnv(EnvVal.DokMan_ConInfo), eig?.DokManToken);
+			if (UseDokMan && eig != null && DMClient.GlobalClient?.Token != (eig.DokManToken ?? ""))
+				DMClient.GlobalClient = new DMClient(GetEnv(EnvVal.DokMan_Host), GetEnvInt(EnvVal.DokMan_Port, 50051), GetEnv(EnvVal.DokMan_ConInfo), eig.DokManToken);
 			InternerAnwender = eig?.HatRecht(this, Berechtigung.Intern) == true;
 			ExternerAnwender = eig?.HatRecht(this, Berechtigung.Extern) == true;
 			AdminAnwender = eig?.HatRecht(this, Berechtigung.Admin) == true;
