@@ -21,6 +21,7 @@ namespace Tests
 			Assert.Equal("Probeversion", Mandant.Service.AnwenderEintrag);
 			Assert.NotNull(Mandant.Admin());
 			// Eine weitere Aktualisierung bei offenen Verbindungen wirft, sobald sie etwas ändern müsste.
+			Cfg.GetDBConnect(Firebird.Server, Mandant.Kuerzel); // Cfg.mdt: zuletzt geöffnet ist vielleicht der Mandant des Portals
 			var db = new Datenbank();
 			Assert.True(db.Connect(Firebird.Server, Cfg.mdt.DbName, Cfg.Torbetro_Login, Cfg.Torbetro_Passwort, "UTF8", Cfg.mdt.DbKey));
 			DoInit.DBAktualisierung(Firebird.Server, Mandant.Kuerzel, db, true);

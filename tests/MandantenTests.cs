@@ -12,6 +12,8 @@ namespace Tests
 		[Fact]
 		public void MandantWirdAngelegtAufgelistetUndGewählt()
 		{
+			// Die Einstellungen gelten im ganzen Prozess: danach wieder die der anderen Tests (Aeneas.sql).
+			var (server, anwendung, defFile, version) = (Cfg.ServerName, Cfg.AnwendungName, Cfg.DefFile, Cfg.DatenbankVersion);
 			Cfg.ServerName = Firebird.Server;
 			Cfg.AnwendungName = "Aeneas";
 			Cfg.DefFile = new[] { "CREATE TABLE Notizen (id INTEGER NOT NULL PRIMARY KEY, Text VARCHAR(50))" };
@@ -31,13 +33,14 @@ namespace Tests
 				Assert.True(db.Connect(mv.ServerName, mv.DbName, Cfg.Torbetro_Login, Cfg.Torbetro_Passwort, "UTF8", mv.DbKey));
 				Assert.True(db.GibtTabelle("Notizen"));
 				db.Disconnect();
-				mv.SetEnv("IsMailHost", "13.12.2026");
-				Assert.Equal("13.12.2026", mv.GetEnv("IsMailHost"));
+				mv.SetEnv("MandantenTest", k);
+				Assert.Equal(k, mv.GetEnv("MandantenTest"));
 			}
 			finally
 			{
 				mv.DropMandant(k);
 				mv.Disconnect();
+				(Cfg.ServerName, Cfg.AnwendungName, Cfg.DefFile, Cfg.DatenbankVersion) = (server, anwendung, defFile, version);
 			}
 		}
 	}
