@@ -29,9 +29,18 @@ namespace MailSender
 			mv.ConnectDB(db, server);
 			while (true)
 			{
-				mv.SetEnv("IsMailHost", Tools.Date2Str(DateTime.Today));
-				foreach (var id in db.aDoSQL_s("SELECT id FROM MailOut WHERE Gesendet IS NULL ORDER BY id"))
-					Zustellen(db, ordner, Tools.GetInt(id));
+				try
+				{
+					mv.SetEnv("IsMailHost", Tools.Date2Str(DateTime.Today));
+					foreach (var id in db.aDoSQL_s("SELECT id FROM MailOut WHERE Gesendet IS NULL ORDER BY id"))
+						Zustellen(db, ordner, Tools.GetInt(id));
+				}
+				catch (Exception e)
+				{
+					// z. B. ein Schreibkonflikt mit einem Programm, das dieselbe Zeile ändert: im nächsten Durchgang wieder
+					Console.Error.WriteLine(e.Message);
+					db.Rollback(true);
+				}
 				Thread.Sleep(1000);
 			}
 		}
