@@ -738,6 +738,7 @@ namespace DBTools
       {
         return false;
       }
+      HatAenderungDurchgefuehrt = true;
       AendereDatentypWithTempColumn(aTable, aField, aNewFieldDomain);
       return true;
     }
@@ -897,6 +898,8 @@ namespace DBTools
       {
         // With ForceDefault, every row is overwritten with the default. Otherwise only NULL rows
         // are filled.
+        if (aDefaultValue is string)
+          aDefaultValue = dConv.Quote(aDefaultValue, false, "'");
         if (ForceDefault)
         {
           db.Execute("UPDATE {S} set {S}={S}", aTable, aField, aDefaultValue);
