@@ -377,16 +377,18 @@ namespace DBTools
             if(stGetCtx!=null)
                 stGetCtx.Close();
             
+            stProc=idxProc=stTrigger=stFunction=stDomain=stGenerator=stSetCtx=stGetCtx=null;
         }
         /// <summary>
-        /// Statements are closed before the handle goes away. psCache keeps its closed entries, so
-        /// GetPrepared after a reconnect returns statements from the old connection.
+        /// Statements are closed before the handle goes away. psCache is emptied, so
+        /// GetPrepared after a reconnect prepares statements on the new connection.
         /// </summary>
         public void Disconnect()
         {
             ClearSubs();
             foreach (PreparedStatement ps in psCache.Values)
                 ps.Close();
+            psCache.Clear();
             
             if(this.db!=IntPtr.Zero)
             {
@@ -914,17 +916,19 @@ namespace DBTools
             }
             // Stable reorder so a table comes after every table it references: when a later table
             // j is referenced by ret[i], it is swapped forward and the inner scan restarts (j =
-            // ret.Length) so the newly placed ret[i] is checked again. Cyclic foreign keys can
-            // keep swapping without reaching a fixed order.
+            // ret.Length) so the newly placed ret[i] is checked again. With cyclic foreign keys
+            // the swaps at one position are capped, so the order within the cycle is arbitrary.
             for (int i=0; i < ret.Length - 1; i++)
             {
+                int tausch=0;
                 for (int j=ret.Length - 1; j > i; j--)
                 {
-                    if (fKeys.Contains(ret[j] + "|" + ret[i]))
+                    if (fKeys.Contains(ret[j] + "|" + ret[i]) && tausch < ret.Length - i)
                         {
                         string tmp = ret[i];
                         ret[i] = ret[j];
                         ret[j] = tmp;
+                        tausch++;
                         j = ret.Length;
                     }
                 }
