@@ -269,6 +269,7 @@ namespace DBTools
 
                         case "S": rep = NoNull(v); break;
                         case "I":
+                            if (v == null) { rep = "null"; break; }
                             int i = Utils.Tools.Str2Int(v.ToString());
                             rep = i.ToString("0");
                             break;
