@@ -47,10 +47,10 @@ namespace DruckSystem
                     IntPtr hdc = cairo_win32_surface_get_dc(cx.GetTarget().Handle);
                     using (var graphics = System.Drawing.Graphics.FromHdc(hdc))
                     {
-                        // Device pixels become points. For example, 600 device pixels at 300 DPI
-                        // give 600*72/300 = 144.
-                        ox = ox * 72 / graphics.DpiX;
-                        oy = oy * 72 / graphics.DpiY;
+                        // Device pixels become hundredths of an inch. For example, 600 device pixels
+                        // at 300 DPI give 600*100/300 = 200.
+                        ox = ox * 100 / graphics.DpiX;
+                        oy = oy * 100 / graphics.DpiY;
                         // Correct offsets, because some printers have offset for printanle area
                         ox -= GetDeviceCaps(hdc, PHYSICALOFFSETX) * 100.0 / graphics.DpiX;
                         oy -= GetDeviceCaps(hdc, PHYSICALOFFSETY) * 100.0 / graphics.DpiY;
