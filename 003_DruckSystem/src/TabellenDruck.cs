@@ -246,6 +246,7 @@ namespace DruckSystem
         private void Drucken(DruckAusgabe d)
         {
             da = d;
+            lfdNr = 1;
             sdTabellenKopf = da.fSchrift2;
             sdTabelle = da.fNormal;
             seUeberschrift.SetSchriftDefinition(da, sdTabelle);
@@ -367,10 +368,11 @@ namespace DruckSystem
             foreach (string zeile in zeilen)
             {
                 tl.AddText(zeile, seTextDruck.Sd, DruckAusgabe.Schwarz, da.SeitenBreite - da.HeftRand, seTextDruck.Ausrichtung);
-                if (ausgabe.SumLänge() + tl.SumLänge() > da.SeitenHoehe - 10)
+                bool seiteVoll = ausgabe.SumLänge() + tl.SumLänge() > da.SeitenHoehe - 10;
+                Teil zeilenTeil = tl.SetzeUntereinander();
+                if (seiteVoll)
                     neueSeite();
-                t = tl.SetzeUntereinander();
-                ausgabe.AddTeil(t);
+                ausgabe.AddTeil(zeilenTeil);
             }
             neueSeite();
         }
@@ -443,7 +445,12 @@ namespace DruckSystem
             ausgabe = da.NewList();
             aktHoehe = 0;
             UeberTabHinzufuegen();
-            TabelleninhaltHinzufuegen();
+            printTabKopf(true);
+            for (int row = 1; row < aktTabelle.zellen.GetLength(0); row++)
+            {
+                printTabZeile(row, true);
+            }
+            ausgeben();
             UnterTabHinzufuegen();
             // The measured list is dropped here and the table is built a second time through
             // einzelDruck. Any running row numbers taken during measuring are therefore not
@@ -515,11 +522,10 @@ namespace DruckSystem
                 tl.AddSkip(GetStandardSkip());
             }
 
+            // Adds the height of the page header just placed.
+            aktHoehe += GetHoeheTeilliste(tl);
             t = tl.SetzeUntereinander();
             ausgabe.AddTeil(t);
-            // Adds the height of everything on the page so far, not just the header. It is correct
-            // only because it is called on an empty page or at the start of a new one.
-            aktHoehe += ausgabe.SumLänge();
         }
 
         /// <summary>
@@ -634,8 +640,8 @@ namespace DruckSystem
         }
 
         /// <summary>
-        /// Rows start at index 1 because row 0 is printed by printTabKopf. lfdNr is never reset, so
-        /// numbering continues across tables and groups.
+        /// Rows start at index 1 because row 0 is printed by printTabKopf. lfdNr is reset only at the
+        /// start of each print run, so numbering continues across tables and groups.
         /// </summary>
         private void printTabZeile(int row, bool aOhneUmbruch = false)
         {
@@ -749,13 +755,13 @@ namespace DruckSystem
         /// <summary>
         /// Column i takes the width of the widest text collected for that column. In automatic mode
         /// the last column takes automatikBreiteLetzteSpalte instead. LaengsteTexte must already be
-        /// filled and cannot have more entries than breite.
+        /// filled. Entries beyond the length of breite are ignored.
         /// </summary>
         private void homogen(int anzahlSpalten, bool automatisch = false)
         {
             double sumBreite = 0;
             MetaFile m = new MetaFile(da);
-            for (int i = 0; i < LaengsteTexte.Length; i++)
+            for (int i = 0; i < Math.Min(LaengsteTexte.Length, breite.Length); i++)
             {
                 if (!automatisch || (i < LaengsteTexte.Length - 1))
                 {
@@ -996,7 +1002,7 @@ namespace DruckSystem
         /// </summary>
         private double GetMaxHoeheTeilliste(TeilListe tl)
         {
-            return tl.MaxLänge() + (2 * SkipV + lineW) * 2;
+            return tl.MaxLänge() + (2 * da.mm(SkipV) + da.mm(lineW)) * 2;
         }
     }
 }
