@@ -1273,7 +1273,7 @@ namespace flDatabase
                             cWEP.Add(w, nt);
                             cRm.Add(r, nt);
                             cPS.Add(t1, nt);
-                            DateTime dd = dVon;
+                            DateTime dd = von;
                             for (int i = 1; i <= nt; i++)
                             {
                                 // dz is the 1-based day index within the range, matching the
@@ -1467,6 +1467,8 @@ namespace flDatabase
                 AddString(t2, u.Name);
                 AddString(t2, Tools.Euro(sum));
                 t2.EndLine();
+                lZeile.Clear();
+                lZeile.Add("");
                 gesamt += sum;
             }
             TabelleAusgeben(t2, $"Haftungsfälle {Tools.Date2Str(dVon)} - {Tools.Date2Str(dBis)}: {Tools.Euro(gesamt)}");
