@@ -509,8 +509,8 @@ namespace flDatabase
         }
 
         /// <summary>
-        /// Creates a copy under a new id and saves it at once. The copy shares the extra-field
-        /// dictionaries with this object; the extra-field rows are copied in SQL, restricted to
+        /// Creates a copy under a new id and saves it at once. The copy gets its own extra-field
+        /// state and field snapshot; the extra-field rows are copied in SQL, restricted to
         /// fields of the target area. Area Egal skips the copy.
         /// </summary>
         public T CloneNew<T>(IFlueMa fm) where T: IDBObjekt
@@ -519,10 +519,15 @@ namespace flDatabase
             lfm.GetDB();
             try
             {
-                // MemberwiseClone is shallow, so reference fields such as cIdx and the Dyn
-                // dictionaries stay shared.
+                // MemberwiseClone is shallow, so reference fields such as cIdx stay shared;
+                // the Dyn dictionaries and the field snapshot are replaced below.
                 T r = (T)this.MemberwiseClone();
                 DBObjekt o = r as DBObjekt;
+                o.DynIdx = new Dictionary<int, string>();
+                o.DynAlt = new Dictionary<int, string>();
+                o.DynChanged = new Set<int>();
+                o.DynLoaded = false;
+                o.OldData = new SDict<string, object>();
                 o.id = lfm.GetNewID(GetTabName(typeof(T)));
                 o.DatenSpeichern(lfm);
                 var bereich = GetDynBereich(typeof(T));
