@@ -212,7 +212,7 @@ namespace flDatabase {
                         // Rights move from the boolean person flags into one PersonenRechte row
                         // per person and per Berechtigung value.
                         var cPers = db.CreatePrepared( "INSERT INTO PersonenRechte (Person,Recht,Wert) VALUES (?,?,?)", true );
-                        var bNrW = db.GibtFeld( "PersonenRechte", "NurLesen" );
+                        var bNrW = db.GibtFeld( "Personen", "NurLesen" );
                         // When the NurLesen column is missing, a constant 0 is selected in its
                         // place, and bNr is always false in that case.
                         var rPers = db.CreatePrepared( "SELECT id," + (bNrW ? "NurLesen" : "0") + ",AdminUser,InternUser,ExternUser,Pruefer,Betreuer FROM Personen", false );
