@@ -235,6 +235,11 @@ namespace flDatabase
                     sb2.Replace(String.Format("[{0}]", s), String.Format("Daten[\"{0}\"]", s));
                 }
 
+                foreach (string s in fSelect)
+                {
+                    sb2.Replace(String.Format("[{0}]", s), String.Format("Daten[\"{0}\"]", s));
+                }
+
 
                 // errBuf is cleared so only messages from this compilation are returned; an empty
                 // string means valid.
