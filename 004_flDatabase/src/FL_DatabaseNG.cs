@@ -306,8 +306,13 @@ namespace flDatabase {
             mdt.SetAnwendung(Cfg.AnwendungName, Cfg.ProgrammVersion);
 			pool = new DBPool(mdt.ServerName, mandant, mdt.DbName, mdt.DbKey);
 
-			AnwendereintragLesen();
-			AdminZugangEinrichten();
+			try {
+				AnwendereintragLesen();
+				AdminZugangEinrichten();
+			} catch {
+				CloseAll();
+				throw;
+			}
 
 			const string iniFile = "/data/conf/AutoUpdate.ini";
 			if (File.Exists(iniFile)) {
@@ -326,8 +331,13 @@ namespace flDatabase {
 		public TFlueMaService(string server, string mandant, string database, string dbkey, Datenbank db = null) {
 			pool = new DBPool(server, mandant, database, dbkey, db);
 
-			AnwendereintragLesen();
-			AdminZugangEinrichten();
+			try {
+				AnwendereintragLesen();
+				AdminZugangEinrichten();
+			} catch {
+				CloseAll();
+				throw;
+			}
 		}
 
 		private void AnwendereintragLesen() {
