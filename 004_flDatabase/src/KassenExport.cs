@@ -38,12 +38,20 @@ namespace flDatabase
             KassenScriptBase.cnt = 0;
             KassenScriptBase.sum = 0.0;
             ScriptBaseClass.fm = fm;
-            // os4 is not reset here; it is only released after a completed run below.
+            // os4 is not reset here; it is only released at the end of a run below.
             KassenScriptBase.os = KassenScriptBase.os2 = KassenScriptBase.os3 = null;
             KassenScriptBase.iSet.Clear(); KassenScriptBase.iCount.Clear(); KassenScriptBase.iSum.Clear(); KassenScriptBase.oIdx.Clear();
             // The header runs before the database is taken, so an exception there leaves no
             // database lock to release.
-            p.RunCode("Header");
+            try
+            {
+                p.RunCode("Header");
+            }
+            catch (Exception)
+            {
+                FreeScriptOutput();
+                throw;
+            }
             fm.GetDB();
             try
             {
@@ -69,8 +77,7 @@ namespace flDatabase
             catch (Exception)
             {
                 // On failure the changes are rolled back before the exception is rethrown. The
-                // writers opened by the script are then not disposed, because the cleanup below
-                // only runs after success.
+                // writers opened by the script are disposed in the finally block.
                 fm.RollbackDB();
                 throw;
             }
@@ -79,7 +86,12 @@ namespace flDatabase
                 if ( !final)
                     fm.RollbackDB();
                 fm.ReleaseDB();
+                FreeScriptOutput();
             }
+        }
+
+        private static void FreeScriptOutput()
+        {
             // Disposing flushes what the script wrote; each slot is set to null so the next export
             // starts without a writer.
             FreeAndNil(ref KassenScriptBase.os);
