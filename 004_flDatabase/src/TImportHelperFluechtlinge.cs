@@ -86,9 +86,9 @@ namespace flDatabase
 
         public override System.Object GetWert(String name)
         {
-            // A combined "Name, Vorname" is built from the separate imported columns. The comma
-            // format is what EndImport splits again.
-            if (name.GleichCI("NameVorname"))
+            // Without an imported combined column, "Name, Vorname" is built from the separate
+            // columns. The comma format is what EndImport splits again.
+            if (name.GleichCI("NameVorname") && string.IsNullOrWhiteSpace(base.GetWert(name).GetString()))
                 return String.Format("{0}, {1}", base.GetWert("Name"), base.GetWert("Vorname"));
             return base.GetWert(name);
         }
@@ -380,12 +380,12 @@ namespace flDatabase
                         // The part after the first "_" names the dynamic field, so "Raum_Farbe"
                         // addresses field "Farbe".
                         IDynamikFeld feld = fm.GetDynamikFeld(DynBereiche.Unterkunft, name.Nach("_", true));
-                        SetDynVal(ub1,feld, Wert);
+                        SetDynVal(ub1?.Unterkunft,feld, Wert);
                     }
                     else if (sname.StartsWith("unterkunft2_"))
                     {
                         IDynamikFeld feld = fm.GetDynamikFeld(DynBereiche.Unterkunft, name.Nach("_", true));
-                        SetDynVal(ub2, feld, Wert);
+                        SetDynVal(ub2?.Unterkunft, feld, Wert);
                     }
                     else if (sname.StartsWith("raum_"))
                     {
@@ -396,6 +396,16 @@ namespace flDatabase
                     {
                         IDynamikFeld feld = fm.GetDynamikFeld(DynBereiche.Raum, name.Nach("_", true));
                         SetDynVal(ub2?.Raum, feld, Wert);
+                    }
+                    else if (sname.StartsWith("we_"))
+                    {
+                        IDynamikFeld feld = fm.GetDynamikFeld(DynBereiche.WohnEinheit, name.Nach("_", true));
+                        SetDynVal(ub1?.Raum?.WohnEinheit, feld, Wert);
+                    }
+                    else if (sname.StartsWith("we2_"))
+                    {
+                        IDynamikFeld feld = fm.GetDynamikFeld(DynBereiche.WohnEinheit, name.Nach("_", true));
+                        SetDynVal(ub2?.Raum?.WohnEinheit, feld, Wert);
                     }
                     else if (dynIndex.TryGetValue(name.ToLower(), out DynFeld))
                     {
