@@ -620,8 +620,8 @@ public class TPerson: DBObjekt, IPerson {
 			// Access is granted for oneself, for a null person, or via an active deputy relation
 			// of p that includes notes.
 			return p == null || this.id == p.id
-				|| Array.Find( p.GetVertreter( fm ),
-					pv => pv.Aktiv && pv.Gespräche && pv.Person.id == this.id ) != null;
+				|| Array.Find( GetVertretungen( fm ),
+					pv => pv.Aktiv && pv.Gespräche && pv.Person.id == p.id ) != null;
 		}
 
 		
