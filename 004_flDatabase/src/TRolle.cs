@@ -170,6 +170,7 @@ namespace flDatabase {
       try {
         ((TFlueMa)fm).GetPrepared("DELETE FROM RollenRechte WHERE Rolle=?").Execute(id);
         ((TFlueMa)fm).GetPrepared("INSERT INTO RollenRechte (Rolle,Recht,Wert) SELECT ?,Recht,Wert FROM RollenRechte WHERE Rolle=?").Execute(id,r0.id);
+        Berechtigungen= null;
       } finally {
         fm.ReleaseDB();
       }
@@ -183,6 +184,7 @@ namespace flDatabase {
       try {
         ((TFlueMa)fm).GetPrepared("DELETE FROM RollenLabel WHERE Rolle=?").Execute(id);
         ((TFlueMa)fm).GetPrepared("INSERT INTO RollenLabel (Rolle,Label) SELECT ?,Label FROM RollenLabel WHERE Rolle=?").Execute(id,r0.id);
+        SchutzLabel= null;
       } finally {
         fm.ReleaseDB();
       }
