@@ -112,15 +112,19 @@ namespace flDatabase
 				}
 				bildDaten = bd;
 				bildDatenID = "";
+				string blob = "";
 				if (bildDaten == null)
 					((TFlueMa)fm).GetPrepared("UPDATE UnterkunftEtagen SET Grundriss=null WHERE id=?", true).Execute(id);
 				else
+				{
+					blob = fm.PutBlob(bildDaten, false);
 					((TFlueMa)fm).GetPrepared("UPDATE UnterkunftEtagen SET Grundriss=? WHERE id=?", true).Execute(
-						fm.PutBlob(bildDaten, false), id);
-				// Clearing both keys means HatBildDaten reports false until the floor is loaded
-				// again, even after an image was stored.
-				bildDatenID = "";
-				BildBLOB = "";
+						blob, id);
+				}
+				// Both keys follow the stored reference, so HatBildDaten and the cached image match
+				// what was just saved.
+				BildBLOB = blob;
+				bildDatenID = BildBLOB;
 			}
 			finally
 			{
