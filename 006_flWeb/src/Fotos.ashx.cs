@@ -18,9 +18,9 @@ namespace flWeb
             var name = context.Request.FilePath.Nach("/", true).Vor(".png", true);
             // The base path ends in a separator so that a sibling folder whose name only starts
             // with the same text does not pass the StartsWith check.
-            var basis = System.IO.Path.GetFullPath(".").TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
-            var pfad = System.IO.Path.GetFullPath(name + ".png");
-            // Resolved paths outside the current directory get 404 instead of being read.
+            var basis = System.IO.Path.GetFullPath(HttpRuntime.AppDomainAppPath).TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
+            var pfad = System.IO.Path.GetFullPath(System.IO.Path.Combine(basis, name + ".png"));
+            // Resolved paths outside the application folder get 404 instead of being read.
             if (!pfad.StartsWith(basis, StringComparison.OrdinalIgnoreCase))
             {
                context.Response.StatusCode = 404;
