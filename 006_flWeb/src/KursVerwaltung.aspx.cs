@@ -34,8 +34,11 @@ namespace flWeb {
         return;
       }
       IPerson pers = fm.EigenePersonendaten();
-      // pers is used without a null check here, unlike the other pages, so a session without own
-      // person data throws.
+      // A session without own person data hides the panel.
+      if(pers == null) {
+        Kursverwaltung.Visible = false;
+        return;
+      }
       ITraeger[] traeger=pers.GetTraeger(fm); // Träger zu dem Benutzer ermitteln.
       IKurs[] kurse=pers.GetKurse(fm, true); // Kurse zu dem Benutzer ermitteln.
       // The panel is hidden for users who have neither a carrier nor a course of their own.
@@ -51,6 +54,9 @@ namespace flWeb {
 
       IPerson pers = fm.EigenePersonendaten();
       Kurse.Items.Clear();
+      if(pers == null) {
+        return;
+      }
       // A course reachable both through a carrier and directly is listed once; carrier courses
       // come first.
       List<int> alleKursIDs = new List<int>();
