@@ -122,9 +122,9 @@ namespace flWeb
                         Vorgaenge.Items.Add(new ListItem(Utils.Tools.ShortDate(a.Erstellt) + ", " + a.Titel + ", " +
                                                          a.Betreuer.NameVorname + ", wv: " + Tools.ShortDate(a.Wiedervorlage), a.id.ToString()));
             }
-            // Setting index 0 on an empty list leaves no selection, and AktVorgang then returns
+            // An empty list gets index -1, so there is no selection and AktVorgang then returns
             // null.
-            Vorgaenge.SelectedIndex = 0;
+            Vorgaenge.SelectedIndex = Vorgaenge.Items.Count > 0 ? 0 : -1;
         }
 
         /// <summary>
@@ -271,7 +271,9 @@ namespace flWeb
         {
             IAntrag a = AktVorgang();
             // Rights are checked again because they may have changed since the dialog was opened.
-            if(!a.KannAendern(fm, fm.EigenePersonendaten()))
+            if(a == null)
+                VorgangMeldung.Text = "Bitte einen Vorgang auswählen";
+            else if(!a.KannAendern(fm, fm.EigenePersonendaten()))
                 VorgangMeldung.Text = "Sie können den Vorgang nicht bearbeiten";
             else if(AbschließenKalender.Visible)
             {
