@@ -15,7 +15,7 @@ namespace flWeb
     {
         /// <summary>
         /// One service per client (Mandant), shared by all sessions and built on first request; the
-        /// dictionary is static and has no lock.
+        /// dictionary is static and is accessed under a lock on itself.
         /// </summary>
         private static Dictionary<string, IFlueMaService> GlobalFMS = new Dictionary<string, IFlueMaService>();
 
@@ -76,6 +76,7 @@ namespace flWeb
         {
             if (String.IsNullOrWhiteSpace(Mandant))
                 return null;
+            lock(GlobalFMS)
             {
                 IFlueMaService fms;
                 if(GlobalFMS.TryGetValue(Mandant, out fms))
