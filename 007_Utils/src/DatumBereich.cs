@@ -30,7 +30,7 @@ namespace Utils
 		public DatumBereich Schnitt(DatumBereich b2)
 		{
 			DateTime? von = ((Tools.DatumCompare(Von, b2.Von) > 0) ? Von : b2.Von);
-			DateTime? bis = ((Tools.DatumCompare(Bis, b2.Bis) > 0) ? Bis : b2.Bis);
+			DateTime? bis = ((!b2.Bis.HasValue || Bis.HasValue && Tools.DatumCompare(Bis, b2.Bis) < 0) ? Bis : b2.Bis);
 			return new DatumBereich(von, bis);
 		}
 	}
