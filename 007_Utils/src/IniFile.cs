@@ -66,14 +66,14 @@ namespace Utils
         /// surrounding spaces are dropped.
         /// </summary>
         private static readonly Regex SectionPattern = new Regex(
-            @"^\[\s*(\w[\w\s\-]*)\s*\]\s*$");
+            @"^\[\s*(\w[\w\s\-]*?)\s*\]\s*$");
 
         /// <summary>
         /// Keys follow the same rule as section names; the value is the rest of the line, and
         /// trailing spaces were already removed by Trim.
         /// </summary>
         private static readonly Regex PropertyPattern = new Regex(
-            @"^(\w[\w\s-]*)\s*=\s*(.*)\s*$");
+            @"^(\w[\w\s-]*?)\s*=\s*(.*)\s*$");
 
         public IniFile() { }
 
