@@ -128,6 +128,10 @@ namespace Tests
 			Assert.Equal(new DateTime(1985, 2, 3), amini[0].GeburtsDatum);
 			Assert.Equal("Heim Süd", fm.GetAll<IUnterbringung>("Fluechtling=?", "", amini[1].id).Single().Unterkunft.Name);
 			Assert.Single(fm.GetAll<IFluechtling>("Name=? AND Vorname=?", "", "Okafor", "Grace"));
+
+			File.WriteAllText(fDatei, "Person\nYilmaz, Deniz\n");
+			Assert.Null(Importieren(fm, ImportBereich.Flüchtling, fDatei, null, ("NameVorname", "Person")));
+			Assert.Single(fm.GetAll<IFluechtling>("Name=? AND Vorname=?", "", "Yilmaz", "Deniz"));
 		}
 
 		static string Importieren(IFlueMa fm, ImportBereich bereich, string datei, string abgleichFeld, params (string prg, string spalte)[] zuweisungen)

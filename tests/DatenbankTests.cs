@@ -58,6 +58,7 @@ namespace Tests
 			Assert.Null(ps.GetValDateNull(1));
 			Assert.False(ps.Fetch());
 			Assert.Equal(new[] { "O'Brien", "Schmidt", "Vorgabe" }, db.aDoSQL_s("SELECT Name FROM Personen ORDER BY Name"));
+			Assert.Equal(0, db.DoSQL(0, "SELECT COUNT(*) FROM Personen WHERE id={I}", new object[] { null }));
 		}
 
 		[Fact]
@@ -108,6 +109,25 @@ namespace Tests
 			Assert.True(db.GibtFeld("Personen", "Aktiv"));
 			Assert.Equal("BOOLEAN", db.FeldType("Personen", "Aktiv"));
 			Assert.Equal("VARCHAR(100)", db.FeldType("Personen", "Name"));
+
+			db.LoadDefs(new[] {
+				"CREATE TABLE Haeuser (id INTEGER NOT NULL PRIMARY KEY, Verwalter INTEGER)",
+				"CREATE TABLE Verwalter (id INTEGER NOT NULL PRIMARY KEY, Haus INTEGER REFERENCES Haeuser)",
+				"ALTER TABLE Haeuser ADD FOREIGN KEY (Verwalter) REFERENCES Verwalter" }, null);
+			var reihenfolge = System.Threading.Tasks.Task.Run(() => db.TabellenReihenfolge());
+			Assert.True(reihenfolge.Wait(10000), "TabellenReihenfolge endet bei Fremdschlüsseln im Kreis nicht");
+			Assert.Equal(3, reihenfolge.Result.Length);
+		}
+
+		[Fact]
+		public void NachNeuemVerbindenWerdenAbfragenNeuVorbereitet()
+		{
+			Assert.Equal(1, db.GetPrepared("SELECT COUNT(*) FROM Personen", false).DoSQL(0));
+			Assert.False(db.GibtProcedure("Fehlt"));
+			db.Disconnect();
+			Assert.True(db.Connect(Firebird.Server, Firebird.Pfad("test_datenbank"), Cfg.Torbetro_Login, Cfg.Torbetro_Passwort, "UTF8", null));
+			Assert.Equal(1, db.GetPrepared("SELECT COUNT(*) FROM Personen", false).DoSQL(0));
+			Assert.False(db.GibtProcedure("Fehlt"));
 		}
 	}
 }

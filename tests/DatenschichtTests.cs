@@ -92,6 +92,9 @@ namespace Tests
 
 			Assert.Equal(u.id, fm.FindUnterkunft(n).id);
 			Assert.Equal("EG", u.FindEtage(fm, "EG").Name);
+			eg.SetBildDaten(fm, new byte[] { 1, 2, 3 });
+			Assert.True(eg.HatBildDaten());
+			Assert.Equal(new byte[] { 1, 2, 3 }, eg.GetBildDaten(fm));
 			Assert.Equal(we.id, u.FindWohnEinheit(fm, "WE 1").id);
 			Assert.Equal(new[] { "1", "2" }, u.GetRaeume(fm).Select(r => r.Name).OrderBy(x => x));
 			Assert.Equal(1, fm.AlleBelegungen(DateTime.Today)[r1.id]);
@@ -142,6 +145,14 @@ namespace Tests
 			p.DatenSpeichern(fm);
 			Assert.Contains(fm.GetRollen(), r => r.id == rolle.id);
 			Assert.Equal(2, p.GetRecht(fm, Berechtigung.AnzeigeFinanzen));
+			rolle.SetLabel(fm, "Vertraulich", true);
+			var kopie = Neu<IRolle>(fm, r => { r.Name = n + " Kopie"; });
+			Assert.Equal(0, kopie.GetRecht(fm, Berechtigung.AnzeigeFinanzen));
+			Assert.False(kopie.HatLabel(fm, "Vertraulich"));
+			kopie.CopyRechte(fm, rolle);
+			kopie.CopyLabel(fm, rolle);
+			Assert.Equal(2, kopie.GetRecht(fm, Berechtigung.AnzeigeFinanzen));
+			Assert.True(kopie.HatLabel(fm, "Vertraulich"));
 			Assert.False(p.HatRecht(fm, Berechtigung.Admin));
 			fm.GlobaleBerechtigungenSpeichern(rolle);
 			try
@@ -162,9 +173,11 @@ namespace Tests
 			Assert.True(ich.CheckPasswort("Zweites-2"));
 			Assert.False(ich.CheckPasswort("Erstes-1"));
 
-			Neu<IPersonVertreter>(fm, v => { v.Person = p; v.Vertreter = q; v.Grund = "Urlaub"; v.Aktiv = true; });
+			Neu<IPersonVertreter>(fm, v => { v.Person = p; v.Vertreter = q; v.Grund = "Urlaub"; v.Aktiv = true; v.Gespräche = true; });
 			Assert.Equal(q.id, p.GetVertreter(fm).Single().Vertreter.id);
 			Assert.Equal(p.id, q.GetVertretungen(fm).Single().Person.id);
+			Assert.True(q.HatGesprächeZugriff(fm, p));
+			Assert.False(p.HatGesprächeZugriff(fm, q));
 
 			p.eMail = "kein-mail";
 			Assert.True(((DBObjekt)p).PlausiCheck(fm, out var meldung));

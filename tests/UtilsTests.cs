@@ -86,6 +86,20 @@ namespace Tests
 		}
 	}
 
+	public class DatumBereichTests
+	{
+		[Fact]
+		public void SchnittReichtVomSpäterenAnfangZumFrüherenEnde()
+		{
+			var januar = new DatumBereich(new DateTime(2024, 1, 1), new DateTime(2024, 1, 31));
+			var schnitt = januar.Schnitt(new DatumBereich(new DateTime(2024, 1, 10), new DateTime(2024, 2, 15)));
+			Assert.Equal(new DateTime(2024, 1, 10), schnitt.Von);
+			Assert.Equal(new DateTime(2024, 1, 31), schnitt.Bis);
+			Assert.Equal(new DateTime(2024, 1, 31), januar.Schnitt(new DatumBereich(null, null)).Bis);
+			Assert.Equal(new DateTime(2024, 1, 31), new DatumBereich(null, null).Schnitt(januar).Bis);
+		}
+	}
+
 	public class IniFileTests
 	{
 		[Fact]
@@ -98,6 +112,8 @@ namespace Tests
 			ini.SetEntry("Druck", "Schrift", " ");
 			Assert.Null(ini.GetEntry("Druck", "Schrift"));
 			Assert.False(ini.RemoveEntry("Fehlt", "x"));
+			ini = new IniFile(new System.IO.StringReader("[ Farben ]\nRand Farbe = Blau\n"));
+			Assert.Equal("Blau", ini.GetEntry("Farben", "Rand Farbe"));
 		}
 	}
 }
