@@ -1,7 +1,7 @@
 #!/bin/bash
 # Starts the web portal: installs what is missing, builds, starts Firebird, makes sure the client
 # exists (console start with -create), builds the site folder build/site (markup from
-# 006_flWeb/site, bin/ from the flWeb build), starts the mail sender stand-in, the host
+# flWeb/site, bin/ from the flWeb build), starts the mail sender stand-in, the host
 # fastcgi-mono-server4 and nginx on 127.0.0.1, and prints the URL.
 #   bash scripts/web.sh [start]   start (client: $AeneasMandant, default "Aeneas"; port: $AeneasPort, default 8080)
 #   bash scripts/web.sh stop      stop host, nginx and mail sender
@@ -37,8 +37,8 @@ mono Start/bin/Debug/net48/Aeneas.exe -s "$AeneasServer" -m "$MANDANT" -create
 stop
 rm -rf build/site
 mkdir -p build/site/bin "$RUN" build/mails
-cp -r 006_flWeb/site/. build/site/
-cp -r 006_flWeb/bin/Debug/net48/. build/site/bin/
+cp -r flWeb/site/. build/site/
+cp -r flWeb/bin/Debug/net48/. build/site/bin/
 
 (cd build/mails; nohup mono "$ROOT/stubs/mailsender/bin/Debug/net48/MailSender.exe" "$AeneasServer" . > "$RUN/mailsender.log" 2>&1 & echo $! > "$RUN/mailsender.pid")
 (cd build/site; LD_LIBRARY_PATH="$ROOT/build/site/bin" nohup fastcgi-mono-server4 /applications=/:. /socket=tcp:127.0.0.1:$FCGI > "$RUN/fastcgi.log" 2>&1 & echo $! > "$RUN/fastcgi.pid")
