@@ -47,12 +47,11 @@ namespace Utils
 			{
 				return false;
 			}
-			if ((object)o == null)
+			if (o == null)
 			{
-				T[] array = s;
-				foreach (T val in array)
+				foreach (T val in s)
 				{
-					if ((object)val == null)
+					if (val == null)
 					{
 						return true;
 					}
@@ -60,10 +59,9 @@ namespace Utils
 			}
 			else
 			{
-				T[] array = s;
-				foreach (T val2 in array)
+				foreach (T val in s)
 				{
-					if (Tools.Gleich(o, val2))
+					if (Tools.Gleich(o, val))
 					{
 						return true;
 					}
@@ -74,11 +72,11 @@ namespace Utils
 
 		public static bool In<T>(this T o, IEnumerable<T> en)
 		{
-			if ((object)o == null)
+			if (o == null)
 			{
 				foreach (T item in en)
 				{
-					if ((object)item == null)
+					if (item == null)
 					{
 						return true;
 					}
@@ -86,9 +84,9 @@ namespace Utils
 			}
 			else
 			{
-				foreach (T item2 in en)
+				foreach (T item in en)
 				{
-					if (Tools.Gleich(o, item2))
+					if (Tools.Gleich(o, item))
 					{
 						return true;
 					}
@@ -121,9 +119,9 @@ namespace Utils
 		public static string Wipe(this object o, params string[] wl)
 		{
 			string text = Tools.o2s(o);
-			foreach (string text2 in wl)
+			foreach (string wort in wl)
 			{
-				if (text == text2)
+				if (text == wort)
 				{
 					return "";
 				}
@@ -205,23 +203,15 @@ namespace Utils
 			}
 			if (!aUntergrenze.HasValue)
 			{
-				DateTime value = aThis.Value;
-				DateTime? dateTime = aObergrenze;
-				return (value <= dateTime) ? true : false;
+				return aThis.Value <= aObergrenze;
 			}
 			if (!aObergrenze.HasValue)
 			{
-				DateTime value = aThis.Value;
-				DateTime? dateTime = aUntergrenze;
-				return (value >= dateTime) ? true : false;
+				return aThis.Value >= aUntergrenze;
 			}
-			DateTime value2 = aThis.Value;
-			DateTime? dateTime2 = aUntergrenze;
-			if (value2 >= dateTime2)
+			if (aThis.Value >= aUntergrenze)
 			{
-				value2 = aThis.Value;
-				dateTime2 = aObergrenze;
-				if (!(value2 <= dateTime2))
+				if (!(aThis.Value <= aObergrenze))
 				{
 					return false;
 				}
@@ -238,9 +228,7 @@ namespace Utils
 			}
 			if (!aUntergrenze.HasValue)
 			{
-				DateTime dateTime = aThis;
-				DateTime? dateTime2 = aObergrenze;
-				if (!(dateTime <= dateTime2))
+				if (!(aThis <= aObergrenze))
 				{
 					return false;
 				}
@@ -248,21 +236,15 @@ namespace Utils
 			}
 			if (!aObergrenze.HasValue)
 			{
-				DateTime dateTime = aThis;
-				DateTime? dateTime2 = aUntergrenze;
-				if (!(dateTime >= dateTime2))
+				if (!(aThis >= aUntergrenze))
 				{
 					return false;
 				}
 				return true;
 			}
-			DateTime dateTime3 = aThis;
-			DateTime? dateTime4 = aUntergrenze;
-			if (dateTime3 >= dateTime4)
+			if (aThis >= aUntergrenze)
 			{
-				dateTime3 = aThis;
-				dateTime4 = aObergrenze;
-				if (!(dateTime3 <= dateTime4))
+				if (!(aThis <= aObergrenze))
 				{
 					return false;
 				}
@@ -273,56 +255,56 @@ namespace Utils
 
 		public static string Nach(this string aThis, string anfang, bool CaseSensitive = true)
 		{
-			int num;
+			int pos;
 			if (CaseSensitive)
 			{
-				num = aThis.IndexOf(anfang);
+				pos = aThis.IndexOf(anfang);
 			}
 			else
 			{
-				num = aThis.ToLower().IndexOf(anfang.ToLower());
+				pos = aThis.ToLower().IndexOf(anfang.ToLower());
 			}
-			if (num < 0)
+			if (pos < 0)
 			{
 				return "";
 			}
-			return aThis.Substring(num + anfang.Length);
+			return aThis.Substring(pos + anfang.Length);
 		}
 
 		public static string Vor(this string aThis, string ende, bool CaseSensitive = true)
 		{
-			int num;
+			int pos;
 			if (CaseSensitive)
 			{
-				num = aThis.IndexOf(ende);
+				pos = aThis.IndexOf(ende);
 			}
 			else
 			{
-				num = aThis.ToLower().IndexOf(ende.ToLower());
+				pos = aThis.ToLower().IndexOf(ende.ToLower());
 			}
-			if (num < 0)
+			if (pos < 0)
 			{
 				return aThis;
 			}
-			return aThis.Substring(0, num);
+			return aThis.Substring(0, pos);
 		}
 
 		public static string Vor(this string aThis, params string[] aStrings)
 		{
-			int num = int.MaxValue;
+			int erste = int.MaxValue;
 			foreach (string str in aStrings)
 			{
-				int num2 = aThis.IndexOf(str);
-				if (num2 >= 0)
+				int pos = aThis.IndexOf(str);
+				if (pos >= 0)
 				{
-					num = Math.Min(num, num2);
+					erste = Math.Min(erste, pos);
 				}
 			}
-			if (num >= aThis.Length)
+			if (erste >= aThis.Length)
 			{
 				return aThis;
 			}
-			return aThis.Substring(0, num);
+			return aThis.Substring(0, erste);
 		}
 
 		public static string Normalform(this string s)
@@ -368,19 +350,18 @@ namespace Utils
 
 		public static string Remove(this string s, params char[] arr)
 		{
-			char[] array = arr;
-			foreach (char value in array)
+			foreach (char value in arr)
 			{
-				int num;
+				int pos;
 				do
 				{
-					num = s.IndexOf(value);
-					if (num >= 0)
+					pos = s.IndexOf(value);
+					if (pos >= 0)
 					{
-						s = s.Remove(num, 1);
+						s = s.Remove(pos, 1);
 					}
 				}
-				while (num >= 0);
+				while (pos >= 0);
 			}
 			return s;
 		}
@@ -432,8 +413,7 @@ namespace Utils
 
 		public static bool ContainsOne(this string s, params string[] ar)
 		{
-			string[] array = ar;
-			foreach (string value in array)
+			foreach (string value in ar)
 			{
 				if (s.Contains(value))
 				{
