@@ -132,9 +132,9 @@ namespace Utils
 					return false;
 				}
 			}
-			foreach (int value2 in b2.values)
+			foreach (int value in b2.values)
 			{
-				if (!b2.GetBit(value2))
+				if (!b2.GetBit(value))
 				{
 					return false;
 				}
@@ -179,32 +179,31 @@ namespace Utils
 			bool result = true;
 			if (s != null && s.Trim().Length > 0)
 			{
-				string[] array = s.Split(',');
-				int num = array.GetLength(0);
-				for (int i = 0; i < num; i++)
+				string[] teile = s.Split(',');
+				for (int i = 0; i < teile.Length; i++)
 				{
-					if (!Tools.IsNumeric(array[i]))
+					if (!Tools.IsNumeric(teile[i]))
 					{
 						result = false;
 					}
-					string s2 = Tools.GetNumeric(array[i], false);
-					if (!Tools.IsNumeric(s2))
+					string ziffern = Tools.GetNumeric(teile[i], false);
+					if (!Tools.IsNumeric(ziffern))
 					{
 						continue;
 					}
-					int num2 = Tools.Str2Int(s2) + ofs;
-					if (MinVal.HasValue && num2 < MinVal)
+					int bit = Tools.Str2Int(ziffern) + ofs;
+					if (MinVal.HasValue && bit < MinVal)
 					{
 						result = false;
 					}
 					else
 					{
-						if (MaxVal.HasValue && num2 > MaxVal)
+						if (MaxVal.HasValue && bit > MaxVal)
 						{
 							result = false;
 							continue;
 						}
-						SetBit(num2);
+						SetBit(bit);
 					}
 				}
 			}
@@ -215,14 +214,14 @@ namespace Utils
 		public void FromInt(ulong v)
 		{
 			Clear();
-			int num = 0;
+			int bit = 0;
 			while (v != 0)
 			{
 				if (v % 2 != 0)
 				{
-					SetBit(num);
+					SetBit(bit);
 				}
-				num++;
+				bit++;
 				v >>= 1;
 			}
 		}
@@ -234,22 +233,22 @@ namespace Utils
 
 		public int ToInt()
 		{
-			int num = 0;
+			int wert = 0;
 			foreach (int value in values)
 			{
-				num += 1 << value;
+				wert += 1 << value;
 			}
-			return num;
+			return wert;
 		}
 
 		public ulong ToLong()
 		{
-			ulong num = 0uL;
+			ulong wert = 0uL;
 			foreach (int value in values)
 			{
-				num += (ulong)(1L << value);
+				wert += (ulong)(1L << value);
 			}
-			return num;
+			return wert;
 		}
 
 		public int[] ToArray()
@@ -263,15 +262,15 @@ namespace Utils
 			{
 				return dVal;
 			}
-			int num = values[0];
+			int min = values[0];
 			foreach (int value in values)
 			{
-				if (value < num)
+				if (value < min)
 				{
-					num = value;
+					min = value;
 				}
 			}
-			return num;
+			return min;
 		}
 
 		public int GetMax(int dVal)
@@ -280,15 +279,15 @@ namespace Utils
 			{
 				return dVal;
 			}
-			int num = values[0];
+			int max = values[0];
 			foreach (int value in values)
 			{
-				if (value > num)
+				if (value > max)
 				{
-					num = value;
+					max = value;
 				}
 			}
-			return num;
+			return max;
 		}
 	}
 }
