@@ -68,29 +68,29 @@ namespace DruckSystem
 			if (structSize == 4)
 			{
 				// 32-bit target: native index is a 4-byte value
-				int sz4 = Marshal.SizeOf(typeof(NativeGlyph_4byte_longs));
+				int glyphGroesse = Marshal.SizeOf(typeof(NativeGlyph_4byte_longs));
 				// Pointer arithmetic runs on a long so the address cannot overflow an int on
 				// either platform.
-				long ptr82 = ptr.ToInt64();
+				long adresse = ptr.ToInt64();
 				for (int i = 0; i < length; i++)
 				{
 					NativeGlyph_4byte_longs ng = (NativeGlyph_4byte_longs)Marshal.PtrToStructure(
-						new IntPtr(ptr82), typeof(NativeGlyph_4byte_longs));
-					glyphs[i] = new Glyph((long)ng.index, ng.x, ng.y);
+						new IntPtr(adresse), typeof(NativeGlyph_4byte_longs));
+					glyphs[i] = new Glyph(ng.index, ng.x, ng.y);
 					// The stride comes from Marshal.SizeOf, so it includes any padding the
 					// marshaller adds between the int index and the doubles.
-					ptr82 += sz4;
+					adresse += glyphGroesse;
 				}
 			}
 			else
 			{
-				int structSize8 = Marshal.SizeOf(typeof(Cairo.Glyph));
-				long pinned64 = ptr.ToInt64();
+				int glyphGroesse = Marshal.SizeOf(typeof(Cairo.Glyph));
+				long adresse = ptr.ToInt64();
 				for (int i = 0; i < length; i++)
 				{
 					glyphs[i] = (Glyph)Marshal.PtrToStructure(
-						new IntPtr(pinned64), typeof(Glyph));
-					pinned64 += structSize8;
+						new IntPtr(adresse), typeof(Glyph));
+					adresse += glyphGroesse;
 				}
 			}
 

@@ -24,7 +24,7 @@ namespace Utils
 
 		public void DoWait()
 		{
-			bool flag;
+			bool weiterVersuchen;
 			try
 			{
 				proc.WaitForExit();
@@ -34,8 +34,8 @@ namespace Utils
 			{
 				Console.WriteLine("WaitForExit-Exception: {0}", ex.Message);
 			}
-			flag = true;
-			while (flag)
+			weiterVersuchen = true;
+			while (weiterVersuchen)
 			{
 				try
 				{
@@ -51,7 +51,7 @@ namespace Utils
 					{
 						File.Delete(file);
 					}
-					flag = false;
+					weiterVersuchen = false;
 				}
 				catch (Exception)
 				{
