@@ -403,12 +403,12 @@ namespace DruckSystem
             if (skipsGenerellEinbauen) AddStandardSkip();
         }
 
-        private void TabelleninhaltHinzufuegen()
+        private void TabelleninhaltHinzufuegen(bool aOhneUmbruch = false)
         {
-            printTabKopf();
+            printTabKopf(aOhneUmbruch);
             for (int row = 1; row < aktTabelle.zellen.GetLength(0); row++)
             {
-                printTabZeile(row);
+                printTabZeile(row, aOhneUmbruch);
             }
             ausgeben();
         }
@@ -445,12 +445,7 @@ namespace DruckSystem
             ausgabe = da.NewList();
             aktHoehe = 0;
             UeberTabHinzufuegen();
-            printTabKopf(true);
-            for (int row = 1; row < aktTabelle.zellen.GetLength(0); row++)
-            {
-                printTabZeile(row, true);
-            }
-            ausgeben();
+            TabelleninhaltHinzufuegen(true);
             UnterTabHinzufuegen();
             // The measured list is dropped here and the table is built a second time through
             // einzelDruck. Any running row numbers taken during measuring are therefore not
