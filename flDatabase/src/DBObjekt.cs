@@ -519,14 +519,10 @@ namespace flDatabase
             lfm.GetDB();
             try
             {
-                // MemberwiseClone is shallow, so reference fields such as cIdx stay shared;
-                // the Dyn dictionaries and the field snapshot are replaced below.
-                T r = (T)this.MemberwiseClone();
+                // Clone gives the copy its own extra-field state; reference fields such as cIdx
+                // stay shared. The field snapshot is replaced too, so every field is written.
+                T r = Clone<T>();
                 DBObjekt o = r as DBObjekt;
-                o.DynIdx = new Dictionary<int, string>();
-                o.DynAlt = new Dictionary<int, string>();
-                o.DynChanged = new Set<int>();
-                o.DynLoaded = false;
                 o.OldData = new SDict<string, object>();
                 o.id = lfm.GetNewID(GetTabName(typeof(T)));
                 o.DatenSpeichern(lfm);
