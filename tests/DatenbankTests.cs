@@ -120,6 +120,15 @@ namespace Tests
 		}
 
 		[Fact]
+		public void VerbindenLiestDasBundeslandDerDatenbank()
+		{
+			db.LoadDefs(new[] { "CREATE TABLE TorbetroEnvironment (Name VARCHAR(100) NOT NULL PRIMARY KEY, Wert VARCHAR(1000))" }, null);
+			db.Execute("INSERT INTO TorbetroEnvironment (Name, Wert) VALUES ('Bundesland', 'Hessen')");
+			Cfg.InitDB(db);
+			Assert.Equal("Hessen", Cfg.BundesLand);
+		}
+
+		[Fact]
 		public void NachNeuemVerbindenWerdenAbfragenNeuVorbereitet()
 		{
 			Assert.Equal(1, db.GetPrepared("SELECT COUNT(*) FROM Personen", false).DoSQL(0));

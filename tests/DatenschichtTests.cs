@@ -200,6 +200,13 @@ namespace Tests
 			Assert.Equal("ja", neu.GetUserEnv("Eigene"));
 			neu.KillUserEnv(EnvVal.SP_Sichtbar);
 			Assert.Equal("leer", Mandant.Admin().GetUserEnv(EnvVal.SP_Sichtbar, "leer"));
+			fm.GetDB();
+			var kopie = fm.Clone(true);
+			kopie.GetDB();
+			fm.SetEnv(EnvVal.SV_Kuerzel, "KS");
+			kopie.ReleaseDB();
+			fm.ReleaseDB();
+			Assert.Equal("KS", Mandant.Admin().GetEnv(EnvVal.SV_Kuerzel));
 			fm.SetUserPl("Gruss", "Mit freundlichen Grüßen");
 			Assert.Equal("Mit freundlichen Grüßen", Mandant.Admin().GetUserPl("Gruss"));
 
@@ -256,6 +263,7 @@ namespace Tests
 			Assert.Equal(new byte[] { 37, 80, 68, 70, 4 }, docs.Single(d => d.Titel == "Pass").LoadDaten(fm2));
 			Assert.True(fm2.HatDokumente(f));
 			Assert.False(fm2.HatDokumente(ohne));
+			Assert.Empty(fm2.GetDokumente("", null, null, null, Eindeutig("Niemand"), null));
 			fm2.GetDB();
 			try
 			{
@@ -337,6 +345,7 @@ namespace Tests
 			paket.RunJob(fm, "Zweimal", f);
 			Assert.Equal(f.Name + "!", DBTools.ScriptBaseClass.Vars["name"]);
 			Assert.True(DBTools.ScriptBaseClass.Flags.Contains("zweimal"));
+			Assert.True(fm.InitPackage("Vorspann ohne Namen\n@Eins\nFlags.Add(\"eins\");").HatJob("Eins"));
 		}
 
 		[Fact]

@@ -172,7 +172,9 @@ namespace Tests
 		{
 			var fm = Portal.Admin();
 			var p = Portal.Benutzer(fm, Daten.Eindeutig("Antragsteller"));
-			var f = Portal.Bewohner(fm, Portal.Unterkunft(fm, p), Daten.Eindeutig("Antrag"));
+			var u = Portal.Unterkunft(fm, p);
+			var f = Portal.Bewohner(fm, u, Daten.Eindeutig("Antrag"));
+			var ohne = Portal.Bewohner(fm, u, Daten.Eindeutig("Antrag"));
 			var text = Daten.Eindeutig("Braucht ein Zimmer im Erdgeschoss ");
 			var b = Portal.Angemeldet(p.Login).Klick("Antraege");
 			b.Wähle("Fluechtlinge", f.id.ToString());
@@ -183,6 +185,9 @@ namespace Tests
 			Assert.Contains(Portal.AntragsArt, antrag.text);
 			b.Wähle("AntragsListe", antrag.wert);
 			Assert.Contains(text, b.Text("DetailsVorgang"));
+			b.Wähle("Fluechtlinge", ohne.id.ToString());
+			Assert.Empty(b.Liste("AntragsListe"));
+			Assert.DoesNotContain(text, b.Text("DetailsVorgang"));
 		}
 
 		[Fact]

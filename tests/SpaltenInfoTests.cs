@@ -22,18 +22,16 @@ namespace Tests
 		[Fact]
 		public void JederBereichHatEigeneSpalteneinstellungen()
 		{
-			// Gemeinsam gewollt: UnterkunftPersonen/UnterkunftProtokoll und Dokumente/DebitorenKennungen.
-			var gemeinsam = new[] { DynBereiche.UnterkunftProtokoll, DynBereiche.DebitorenKennungen };
 			var belegt = new Dictionary<EnvVal, string>();
 			var bereiche = Enum.GetValues(typeof(DynBereiche)).Cast<DynBereiche>().Distinct()
-				.Where(b => b != DynBereiche.Keiner && !gemeinsam.Contains(b));
+				.Where(b => b != DynBereiche.Keiner);
 			foreach (var b in bereiche)
 				foreach (int typ in b == DynBereiche.Krankenscheine ? new[] { 0, 2, 3, 4 } : new[] { 0 })
 				{
 					var k = Schlüssel(b, typ);
 					for (int i = 0; i < k.Length; i++)
 					{
-						Assert.True(k[i] > EnvVal.SP_Vor_Dummy && k[i] < EnvVal.SP_Nach_Dummy, $"{b}/{typ}: {k[i]}");
+						Assert.True(k[i] > EnvVal.SP_Vor_Dummy && k[i] < EnvVal.SP_Nach_Dummy || k[i] >= EnvVal.SUPR_Sichtbar && k[i] <= EnvVal.SDBK_Label, $"{b}/{typ}: {k[i]}");
 						Assert.Equal(i, (int)k[i] - (int)Schlüssel(b, typ)[0]);
 						Assert.False(belegt.TryGetValue(k[i], out string anderer), $"{b}/{typ} und {anderer} teilen {k[i]}");
 						belegt[k[i]] = $"{b}/{typ}";

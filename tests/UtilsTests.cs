@@ -100,6 +100,18 @@ namespace Tests
 		}
 	}
 
+	public class TorbetroTests
+	{
+		[Fact]
+		public void TeamTeachingSqlBehältTrennerWerteUndSpalten()
+		{
+			Assert.Equal("CONCAT (u.LehrerKuerzel, (',' || u.TT_LehrerKuerzel)) AS LehrerKuerzel", GemeinsameMethoden.Torbetro.TeamTeaching.GetLehrerKuerzelCombo("u"));
+			Assert.Equal("u.TT_Lehrerkuerzel = 'ABC'", GemeinsameMethoden.Torbetro.TeamTeaching.ReplaceKuerzel("u.LehrerKuerzel = 'ABC'"));
+			var union = new GemeinsameMethoden.Torbetro.TeamTeaching.UnionSQL { Select = "SELECT k.Name,k.LehrerKuerzel", FromWhere = "FROM Kurse k" };
+			Assert.StartsWith(" SELECT Name,LehrerKuerzel  FROM (", union.BuildSQL());
+		}
+	}
+
 	public class IniFileTests
 	{
 		[Fact]

@@ -1108,13 +1108,12 @@ namespace DBTools
         FirstOpen = false;
       }
       SessionID = db.current_connection;
-      // This reads from the cache before LoadTorbetroEnv refreshes it. On the first connect,
-      // BundesLand may still be empty or come from the previous database.
-      BundesLand = Cfg.GetTorbetroEnv("Bundesland");
       if (db.GibtTabelle("TorbetroEnvironment", true))
       {
         LoadTorbetroEnv(db);
       }
+      // Read after LoadTorbetroEnv, so it is this database's value.
+      BundesLand = Cfg.GetTorbetroEnv("Bundesland");
     }
 
     static private bool FirstOpen = true;

@@ -86,8 +86,8 @@ namespace DBTools
         if (!string.IsNullOrWhiteSpace(Name) && (sb.Length > 0))
         {
           SaveCode(Name, sb.ToString());
-          sb.Clear();
         }
+        sb.Clear();
         Name = s.Substring(1);
         return;
       }

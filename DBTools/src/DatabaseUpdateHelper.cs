@@ -1039,6 +1039,13 @@ namespace DBTools
           CheckIdTrigger(db);
         }
       }
+      catch
+      {
+        // The replication triggers removed for the changes are rebuilt before the final commit,
+        // also when a step above failed.
+        if (hatReplikation && !db.ReplikationsTriggerVorhanden()) db.ReplikationsTrigger();
+        throw;
+      }
       finally
       {
         // The final commit always runs, even when an earlier step in Dispose throws.

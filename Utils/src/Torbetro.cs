@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 namespace Utils
 {
@@ -94,10 +95,10 @@ namespace Utils
                     {
                         tabkuerzel += ".";
                     }
-                    // With alias "u" and the defaults this gives "CONCAT (u.LehrerKuerzel, (, ||
+                    // With alias "u" and the defaults this gives "CONCAT (u.LehrerKuerzel, (',' ||
                     // u.TT_LehrerKuerzel)) AS LehrerKuerzel".
-                    return string.Format("CONCAT ({0}LehrerKuerzel, ({1} || {0}TT_LehrerKuerzel)) AS {2}",
-                                         tabkuerzel, sep, alias);
+                    return string.Format("CONCAT ({0}LehrerKuerzel, ('{1}' || {0}TT_LehrerKuerzel)) AS {2}",
+                                         tabkuerzel, sep.Replace("'", "''"), alias);
                 }
 
                 /// <summary>
@@ -144,9 +145,9 @@ namespace Utils
                 /// </summary>
                 public static string ReplaceKuerzel(string s)
                 {
-                    // The whole string is lowercased, including literals and other identifiers,
-                    // and not only the matched column name.
-                    return s.ToLower().Replace("lehrerkuerzel", "TT_Lehrerkuerzel");
+                    // The column name is matched in any case; the rest, literals included, stays as
+                    // it is.
+                    return Regex.Replace(s, "lehrerkuerzel", "TT_Lehrerkuerzel", RegexOptions.IgnoreCase);
                 }
 
                 /// <summary>
@@ -155,8 +156,8 @@ namespace Utils
                 /// </summary>
                 public static string ReplaceNameVorname(string s)
                 {
-                    // Like ReplaceKuerzel, this lowercases the entire string before replacing.
-                    return s.ToLower().Replace("lehrer_name_vorname", "TT_Lehrer_Name_Vorname");
+                    // Like ReplaceKuerzel, the name is matched in any case and the rest stays.
+                    return Regex.Replace(s, "lehrer_name_vorname", "TT_Lehrer_Name_Vorname", RegexOptions.IgnoreCase);
                 }
 
                 public class UnionSQL
@@ -233,13 +234,13 @@ namespace Utils
                     private string OhneTabAlias(string s)
                     {
                         // Each pass removes one "prefix." by walking back from the dot to the
-                        // previous space or bracket, then searches the shortened string again.
+                        // previous space, comma or bracket, then searches the shortened string again.
                         int punkt = s.IndexOf('.');
                         while (punkt >= 0)
                         {
                             int back = punkt - 1;
                             string c = s.Substring(back - 1, 1);
-                            while (back > 0 && c != " " && c != "(" && c != ")")
+                            while (back > 0 && c != " " && c != "," && c != "(" && c != ")")
                             {
                                 back--;
                                 c = back > 0 ? s.Substring(back - 1, 1) : " ";

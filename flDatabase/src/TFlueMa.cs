@@ -120,6 +120,9 @@ namespace flDatabase {
 		/// <param name="DB">Datenbank.</param>
 		public TFlueMa(IFlueMaService fms, string UserName, int uid, DBZugriff DB = null, string OnePass = null) {
 			db = DB;
+			// A handle handed in stays its owner's: counted as taken, the GetDB/ReleaseDB pairs
+			// below do not give it back to the pool.
+			if (DB != null) dbCount = 1;
 			this.fms = fms;
 			pool = (fms as TFlueMaService).pool;
 			this.UserName = UserName;
@@ -1429,6 +1432,8 @@ namespace flDatabase {
 					var s = "%" + name.Trim().ToLower() + "%";
 					lst.AddRange(GetAll<TFluechtling>("Lower(Name) LIKE ? OR Lower(Vorname) LIKE ?", "", s, s));
 					lst.AddRange(GetAll<TUnterkunft>("Lower(Name) LIKE ?", "", s));
+					// A name that matches no owner finds no documents.
+					if (lst.Count == 0) return new IDokument[0];
 				}
 				return GetDokumente(lst.ToArray(), kategorie, dtVon, dtBis, ersteller, titel);
 			} finally {

@@ -468,7 +468,8 @@ namespace flInterface
 		SVT_DatenSpalten                                  =             413,
 		SVT_Label                                         =             414,
 		/// <summary>
-		/// Closes the column-setting range. Any key above 415 is outside the seven-key blocks.
+		/// Closes the column-setting range. Any key above 415 is outside the seven-key blocks, but
+		/// for the SUPR and SDBK blocks at 461 to 474.
 		/// </summary>
 		SP_Nach_Dummy                                     =             415,
 		/// <summary>
@@ -505,7 +506,7 @@ namespace flInterface
         EtagenOhneKennnummer                              =             441,
         PrefixRaum                                        =             442,
 		/// <summary>
-		/// 443 to 455 continue the single keys. The next free number is 456.
+		/// 443 to 460 continue the single keys. The next free number is 475.
 		/// </summary>
 		MaterialFortlaufend                               =             443,
 		UpLevel                                           =             444,
@@ -529,6 +530,24 @@ namespace flInterface
 		NameVorname2Zeilen                                =             458,
 		BelegerLang                                       =             459,
 		AnschriftenKompakt                                =             460,
+		/// <summary>
+		/// The column-setting blocks of UnterkunftProtokoll (SUPR) and DebitorenKennungen (SDBK), in
+		/// the same seven-key order, after the single keys.
+		/// </summary>
+		SUPR_Sichtbar                                     =             461,
+		SUPR_Breiten                                      =             462,
+		SUPR_Tabelle                                      =             463,
+		SUPR_Reihenfolge                                  =             464,
+		SUPR_Rechte                                       =             465,
+		SUPR_DatenSpalten                                 =             466,
+		SUPR_Label                                        =             467,
+		SDBK_Sichtbar                                     =             468,
+		SDBK_Breiten                                      =             469,
+		SDBK_Tabelle                                      =             470,
+		SDBK_Reihenfolge                                  =             471,
+		SDBK_Rechte                                       =             472,
+		SDBK_DatenSpalten                                 =             473,
+		SDBK_Label                                        =             474,
 		/// <summary>
 		/// Names under which the program reads the keys above.
 		/// </summary>

@@ -701,16 +701,12 @@ namespace flInterface
         case DynBereiche.Unterbringungen: return (EnvVal)(n + EnvVal.KO_Reihenfolge);
         case DynBereiche.Bildung: return (EnvVal)(n + EnvVal.KU_Reihenfolge + 14);
         case DynBereiche.Pruefungen: return (EnvVal)(n + EnvVal.KU_Reihenfolge + 21);
-        // UnterkunftPersonen and UnterkunftProtokoll both resolve to KU_Reihenfolge + 28, so they
-        // read and write the same stored settings.
         case DynBereiche.UnterkunftPersonen: return (EnvVal)(n + EnvVal.KU_Reihenfolge + 28);
         case DynBereiche.Warnungen: return (EnvVal)(n + EnvVal.KU_Reihenfolge + 35);
         case DynBereiche.VersandAuftraege: return (EnvVal)(n + EnvVal.KU_Reihenfolge + 42);
         case DynBereiche.Antraege: return (EnvVal)(n + EnvVal.KU_Reihenfolge + 49);
         case DynBereiche.AntragHistorie: return (EnvVal)(n + EnvVal.KU_Reihenfolge + 56);
         case DynBereiche.Gespraeche: return (EnvVal)(n + EnvVal.KU_Reihenfolge + 63);
-        // Dokumente and DebitorenKennungen both resolve to KU_Reihenfolge - 14 and share their
-        // stored settings.
         case DynBereiche.Dokumente: return (EnvVal)(n + EnvVal.KU_Reihenfolge - 14);
         case DynBereiche.Verträge: return (EnvVal)(n + EnvVal.KU_Reihenfolge - 7);
 
@@ -732,7 +728,7 @@ namespace flInterface
         case DynBereiche.MaterialZuordnung: return (EnvVal)(n + EnvVal.BC_Reihenfolge + 56);
         case DynBereiche.Widersprüche: return (EnvVal)(n + EnvVal.BC_Reihenfolge + 28);
         case DynBereiche.BescheidPosition: return (EnvVal)(n + EnvVal.BC_Reihenfolge + 70);
-        case DynBereiche.UnterkunftProtokoll: return (EnvVal)(n + EnvVal.KU_Reihenfolge + 28);
+        case DynBereiche.UnterkunftProtokoll: return (EnvVal)(n + EnvVal.SUPR_Reihenfolge);
         case DynBereiche.GebührenOrdnung: return (EnvVal)(n + EnvVal.BC_Reihenfolge + 63);
         case DynBereiche.FamilienMitglieder: return (EnvVal)(n + EnvVal.CI_Reihenfolge);
         case DynBereiche.SollStellung: return (EnvVal)(n + EnvVal.CO_Reihenfolge);
@@ -741,7 +737,7 @@ namespace flInterface
         case DynBereiche.CheckListInstanzItem: return (EnvVal)(n + EnvVal.CO_Reihenfolge + 21);
         case DynBereiche.ZusatzAttribute:      return (EnvVal)(n + EnvVal.BC_Reihenfolge + 105);
         case DynBereiche.KostenTraeger: return (EnvVal)(n + EnvVal.CI_Reihenfolge + 7);
-        case DynBereiche.DebitorenKennungen: return (EnvVal)(n + EnvVal.KU_Reihenfolge - 14);
+        case DynBereiche.DebitorenKennungen: return (EnvVal)(n + EnvVal.SDBK_Reihenfolge);
         case DynBereiche.Betriebskosten: return (EnvVal)(n + EnvVal.HF_Reihenfolge + 7);
         case DynBereiche.Zähler: return (EnvVal)(n + EnvVal.HF_Reihenfolge + 14);
         case DynBereiche.ZählerStand: return (EnvVal)(n + EnvVal.HF_Reihenfolge + 21);

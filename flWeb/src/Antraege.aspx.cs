@@ -82,7 +82,6 @@ namespace flWeb
         public void Fluechtlinge_Changed(object sender, EventArgs args)
         {
             if (!CheckSession()) return;
-            UpdateDetails();
             ListItem li = Fluechtlinge.SelectedItem;
             if(li == null)
                 flBild.Src = Fotos.BildURL(null);
@@ -92,6 +91,8 @@ namespace flWeb
                 flBild.Src = Fotos.BildURL(f);
                 AntragsListeFüllen(f);
             }
+            // After the request list is refilled, so no request of the previous refugee is shown.
+            UpdateDetails();
         }
 
         public void Arten_Init(object sender, EventArgs args)
